@@ -1,0 +1,34 @@
+using System;
+using System.Runtime.InteropServices;
+
+using Portal.Classes;
+
+namespace Portal.Dailymotion
+{
+    public class Dailymotion : Portal
+    {
+		#region P/Invoke
+
+		#if UNICODE
+		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
+		protected static extern int PORTAL_Dailymotion_uploadVideo(IntPtr instance, [MarshalAs(UnmanagedType.LPWStr)]string pFileUri, [MarshalAs(UnmanagedType.LPWStr)]string pMessage, [MarshalAs(UnmanagedType.LPWStr)]string pDescription);
+		#else
+		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
+		protected static extern int PORTAL_Dailymotion_uploadVideo(IntPtr instance, [MarshalAs(UnmanagedType.LPWStr)]string pFileUri, [MarshalAs(UnmanagedType.LPWStr)]string pMessage, [MarshalAs(UnmanagedType.LPWStr)]string pDescription);
+		#endif
+
+        #endregion
+
+        #region Constructor
+		public Dailymotion(IntPtr instance) : base(instance) { }
+		#endregion
+        #region Interface
+
+		public bool uploadVideo(Garvenex.Uri fileURI, string sMessage, string sDescription)
+		{
+			bool result = PORTAL_Dailymotion_uploadVideo( Instance, fileURI.ToString(), sMessage, sDescription ) == Types.PORTAL_TRUE;
+			return result;
+		}
+		#endregion
+    }
+}

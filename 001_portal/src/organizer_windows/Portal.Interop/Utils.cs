@@ -1,0 +1,11 @@
+using System;
+
+namespace Portal.Classes
+{
+	class PortalException : System.Exception
+	{
+		public PortalException(string sMessage) : base(sMessage)
+		{
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Portal
+{
+    class GlobalDefines
+    {
+        public const string DllName = "portal.dll";
+
+    }
+}

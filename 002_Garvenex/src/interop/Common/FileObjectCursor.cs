@@ -1,0 +1,52 @@
+using Garvenex;
+using System;
+using System.Runtime.InteropServices;
+
+namespace Garvenex
+{
+	public class FileObjectCursor : FileObject
+    {
+		[DllImport("garvenex.dll", CallingConvention =
+						CallingConvention.StdCall, ExactSpelling = true)]
+		protected extern static bool GARVENEX_FileObjectCursorNext(IntPtr pEnum);
+
+		[DllImport("garvenex.dll", CallingConvention =
+						CallingConvention.StdCall, ExactSpelling = true)]
+		protected extern static IntPtr GARVENEX_CreateSubFolderCursor(IntPtr pEnum);
+
+		[DllImport("garvenex.dll", CallingConvention =
+						CallingConvention.StdCall, ExactSpelling = true)]
+		protected extern static int GARVENEX_FileObjectCursorGetAttributes(IntPtr pEnum);
+
+		public FileObjectCursor(IntPtr _Instance) : base(_Instance)
+        {
+        }
+
+		public bool Next()
+		{
+			return GARVENEX_FileObjectCursorNext(instance);
+		}
+
+		public FileObjectCursor CreateSubFolderCursor()
+		{
+			IntPtr pEnum = GARVENEX_CreateSubFolderCursor(instance);
+			if (pEnum == IntPtr.Zero) return null;
+			return new FileObjectCursor(pEnum);
+		}
+
+		public int GetAttributes()
+		{
+			return GARVENEX_FileObjectCursorGetAttributes(instance);
+		}
+
+		public bool IsHidden()
+		{
+			return ((GetAttributes() & 1) == 1);
+		}
+
+		public bool IsReadOnly()
+		{
+			return ((GetAttributes() & 2) == 2);
+		}
+	}
+}
