@@ -50,7 +50,7 @@ namespace Garvenex
             return GARVENEX_ImageObject_GetStride(instance);
         }
 
-        public static GarvenexImageObject LoadIcon(Uri uri, System.Drawing.Size size)
+        public static GarvenexImageObject LoadIcon(Uri uri, global::System.Drawing.Size size)
         {
             if (uri == null)
             {

@@ -58,7 +58,7 @@ namespace Garvenex
             initWithData(data);
         }
 
-        public MemoryBlock(System.IO.MemoryStream memStream)
+        public MemoryBlock(global::System.IO.MemoryStream memStream)
             : base(IntPtr.Zero)
         {
             initWithData(memStream.ToArray());

@@ -31,7 +31,7 @@ namespace Garvenex.Interfaces
 	public interface IAudioSystemListener
 	{
 		void OnAudioDeviceListChanged( AudioDeviceListChangeTypes changeTypes );
-		void OnAudioDeviceHasActiveSessionsChanged( String deviceId, Boolean newValue );
+		void OnAudioDeviceHasActiveSessionsChanged( string deviceId, Boolean newValue );
 		void OnAudioProcessChanged( Int32 nProcessId, AudioProcessChangeType changeType );
 	}
 }

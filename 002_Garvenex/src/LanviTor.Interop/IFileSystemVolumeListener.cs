@@ -4,7 +4,7 @@ namespace Garvenex.Interfaces
 {
 	public interface IFileSystemVolumeListener
 	{
-		void OnVolumeAdded( String sAddedUri );
-		void OnVolumeRemoved( String sRemovedUri );
+		void OnVolumeAdded( string sAddedUri );
+		void OnVolumeRemoved( string sRemovedUri );
 	}
 }

@@ -137,7 +137,7 @@ namespace Portal
 
 		public FileSystem CreateFileSystem()
 		{
-			return new FileSystem( Instance );
+			return new FileSystem( PORTAL_PortalCreateFileSystem( Instance ) );
 		}
 
 		int PORTAL_Callback(IntPtr pData)
@@ -157,7 +157,7 @@ namespace Portal
 		public static int PORTAL_CallbackStatic(IntPtr pUserData, IntPtr pData)
 		{
 			//call our static callback
-			Portal component = (Portal)Marshal.GetTypedObjectForIUnknown(pUserData, typeof(Portal));
+			Portal component = (Portal)Marshal.GetObjectForIUnknown(pUserData);
 			return component.PORTAL_Callback(pData);
 		}
 

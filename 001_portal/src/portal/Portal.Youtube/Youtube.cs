@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using Garvenex;
 namespace Portal.Youtube
 {
     public class Youtube : Portal

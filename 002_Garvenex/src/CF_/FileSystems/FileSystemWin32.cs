@@ -9,7 +9,7 @@ namespace Garvenex.FileSystems
 		protected static extern IntPtr GARVENEX_FileSystemCreateWin32();
 
 		[DllImport("garvenex.dll", CallingConvention = CallingConvention.StdCall)]
-		protected static extern IntPtr GARVENEX_FileSystemWin32toFileURI( IntPtr pFileSystem, [MarshalAs(UnmanagedType.LPWStr)] String sUri );
+		protected static extern IntPtr GARVENEX_FileSystemWin32toFileURI( IntPtr pFileSystem, [MarshalAs(UnmanagedType.LPWStr)] string sUri );
 
 		public FileSystemWin32()
 			: base( IntPtr.Zero )
@@ -34,7 +34,7 @@ namespace Garvenex.FileSystems
 				return null;
 			}
 
-			String strUri = Utils.getStringFromIntPtr( pUri );
+			string strUri = Utils.getStringFromIntPtr( pUri );
 			if( strUri == null )
 			{
 				return null;

@@ -7,7 +7,7 @@ namespace Garvenex.FileSystems
 	public class ZipFileSystem : FileSystem
 	{
 		[DllImport("garvenex.dll", CallingConvention = CallingConvention.StdCall)]
-		protected static extern IntPtr GARVENEX_FileSystem_CreateZipFileSystem( [MarshalAs(UnmanagedType.LPWStr)] String sUri );
+		protected static extern IntPtr GARVENEX_FileSystem_CreateZipFileSystem( [MarshalAs(UnmanagedType.LPWStr)] string sUri );
 
 		public ZipFileSystem( Uri zipFileUri )
 			: base(IntPtr.Zero)

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using Garvenex.FileSystems;
-using Garvenex.Filters;
 
 
 namespace Garvenex.FileSystems
@@ -10,20 +9,20 @@ namespace Garvenex.FileSystems
     {
         #region Extern true calls to Managed C++
 
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", EntryPoint = "GARVENEX_FileSystemIsImagingWin32Available", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", EntryPoint = "GARVENEX_FileSystemIsImagingWin32Available", CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         protected static extern int GARVENEX_FileSystemIsImagingWin32Available();
 
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", EntryPoint = "GARVENEX_FileSystemRegisterImagingWin32ToFileSystemManager", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", EntryPoint = "GARVENEX_FileSystemRegisterImagingWin32ToFileSystemManager", CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         protected static extern int GARVENEX_FileSystemRegisterImagingWin32ToFileSystemManager(int bUseHumanReadableURIs);
 
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", EntryPoint = "GARVENEX_FileSystemCreateImagingWin32", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", EntryPoint = "GARVENEX_FileSystemCreateImagingWin32", CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         protected static extern IntPtr GARVENEX_FileSystemCreateImagingWin32();
 
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", EntryPoint = "GARVENEX_FileSystemImagingWin32convertToSystemURI", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
-        protected static extern IntPtr GARVENEX_FileSystemImagingWin32convertToSystemURI([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri, int bReturnOriginalUriOnError);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", EntryPoint = "GARVENEX_FileSystemImagingWin32convertToSystemURI", CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
+        protected static extern IntPtr GARVENEX_FileSystemImagingWin32convertToSystemURI([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri, int bReturnOriginalUriOnError);
 
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", EntryPoint = "GARVENEX_FileSystemImagingWin32convertToHumanReadableURI", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
-        protected static extern IntPtr GARVENEX_FileSystemImagingWin32convertToHumanReadableURI([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri, int bReturnOriginalUriOnError);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", EntryPoint = "GARVENEX_FileSystemImagingWin32convertToHumanReadableURI", CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
+        protected static extern IntPtr GARVENEX_FileSystemImagingWin32convertToHumanReadableURI([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri, int bReturnOriginalUriOnError);
 
         #endregion
 

@@ -1,4 +1,4 @@
-using Garvenex.Media.Types;
+using static Garvenex.Types;
 using System;
 
 namespace Garvenex.Media
@@ -56,7 +56,7 @@ namespace Garvenex.Media
         {
             get
             {
-                return Garvenex.Media.String.getString(GARVENEX_MEDIA_AudioInDevice_GetName(instance));
+                return Garvenex.String.getString(GARVENEX_MEDIA_AudioInDevice_GetName(instance));
             }
         }
 
@@ -64,7 +64,7 @@ namespace Garvenex.Media
         {
             get
             {
-                return Garvenex.Media.String.getString(GARVENEX_MEDIA_AudioInDevice_GetDeviceId(instance));
+                return Garvenex.String.getString(GARVENEX_MEDIA_AudioInDevice_GetDeviceId(instance));
             }
         }
 

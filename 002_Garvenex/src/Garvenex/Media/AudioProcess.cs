@@ -56,7 +56,7 @@ namespace Garvenex.Media
 
         public string ExeName
         {
-            get{return Garvenex.Media.String.getString(GARVENEX_MEDIA_AudioProcess_GetExeName(instance));}
+            get{return Garvenex.String.getString(GARVENEX_MEDIA_AudioProcess_GetExeName(instance));}
         }
 
         private string m_sExePath = null;
@@ -71,7 +71,7 @@ namespace Garvenex.Media
                     IntPtr ptr = GARVENEX_MEDIA_AudioProcess_GetExePath(instance);
                     if (ptr != global::System.IntPtr.Zero)
                     {
-                        m_sExePath = Garvenex.Media.String.getString(ptr);
+                        m_sExePath = Garvenex.String.getString(ptr);
                     }
                     else
                     {
@@ -91,7 +91,7 @@ namespace Garvenex.Media
                     IntPtr ptr = GARVENEX_MEDIA_AudioProcess_GetIconPath(instance);
                     if (ptr != global::System.IntPtr.Zero)
                     {
-                        m_sIconPath = Garvenex.Media.String.getString(ptr);
+                        m_sIconPath = Garvenex.String.getString(ptr);
                     }
                     else
                     {
@@ -108,7 +108,7 @@ namespace Garvenex.Media
         {
             get
             {
-                return Garvenex.Media.String.getString(GARVENEX_MEDIA_AudioProcess_GetDisplayName(instance));
+                return Garvenex.String.getString(GARVENEX_MEDIA_AudioProcess_GetDisplayName(instance));
             }
         }
 

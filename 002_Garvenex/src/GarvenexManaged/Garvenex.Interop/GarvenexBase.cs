@@ -8,7 +8,7 @@ namespace Garvenex
         /// Return Type: void
         ///pBase: ISystem*
         [DllImportAttribute("garvenex_d.dll", EntryPoint = "GARVENEX_IBase_Release", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        private static extern void GARVENEX_IBase_Release(System.IntPtr pBase);
+        private static extern void GARVENEX_IBase_Release(global::System.IntPtr pBase);
 
         ~GarvenexBase()
         {

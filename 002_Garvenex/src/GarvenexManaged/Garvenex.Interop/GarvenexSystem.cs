@@ -9,22 +9,22 @@ namespace Garvenex
 
         /// Return Type: ISystem*
         [DllImportAttribute(DllName, EntryPoint = "GARVENEX_getISystem", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        protected static extern System.IntPtr GARVENEX_getISystem();
+        protected static extern global::System.IntPtr GARVENEX_getISystem();
 
         /// Return Type: char*
         ///pSystem: ISystem*
         [DllImportAttribute(DllName, EntryPoint = "GARVENEX_ISYSTEM_GetOSDescription", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        protected static extern System.IntPtr GARVENEX_ISYSTEM_GetOSDescription(System.IntPtr pSystem);
+        protected static extern global::System.IntPtr GARVENEX_ISYSTEM_GetOSDescription(global::System.IntPtr pSystem);
 
         /// Return Type: int
         ///pSystem: ISystem*
         [DllImportAttribute(DllName, EntryPoint = "GARVENEX_ISYSTEM_GetProcessorCount", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        protected static extern int GARVENEX_ISYSTEM_GetProcessorCount(System.IntPtr pSystem);
+        protected static extern int GARVENEX_ISYSTEM_GetProcessorCount(global::System.IntPtr pSystem);
 
         /// Return Type: void
         ///pSystem: ISystem*
         [DllImportAttribute(DllName, EntryPoint = "GARVENEX_ISYSTEM_Release", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        protected static extern void GARVENEX_ISYSTEM_Release(System.IntPtr pSystem);
+        protected static extern void GARVENEX_ISYSTEM_Release(global::System.IntPtr pSystem);
 
         public GarvenexSystem()
         {
@@ -34,7 +34,7 @@ namespace Garvenex
         public string GetOSDescription()
         {
             IntPtr ptr = GARVENEX_ISYSTEM_GetOSDescription(this.instance);
-            string handle = Marshal.PtrToStringAuto(ptr);
+            string handle = Marshal.PtrToStringUni(ptr);
             
             return handle;
         }

@@ -11,12 +11,12 @@ namespace Garvenex
         ///pHelp: IHelp*
         ///sTopic: wchar_t*
         [DllImportAttribute(DllName, EntryPoint = "GARVENEX_IHELP_ShowTopic", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        protected static extern int GARVENEX_IHELP_ShowTopic(System.IntPtr pHelp, [MarshalAsAttribute(UnmanagedType.LPWStr)] string sTopic);
+        protected static extern int GARVENEX_IHELP_ShowTopic(global::System.IntPtr pHelp, [MarshalAsAttribute(UnmanagedType.LPWStr)] string sTopic);
 
         /// Return Type: void
         ///pHelp: IHelp*
         [DllImportAttribute(DllName, EntryPoint = "GARVENEX_IHELP_Release", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        protected static extern void GARVENEX_IHELP_Release(System.IntPtr pHelp);
+        protected static extern void GARVENEX_IHELP_Release(global::System.IntPtr pHelp);
 
         public Help(IntPtr HelpInstance)
         {

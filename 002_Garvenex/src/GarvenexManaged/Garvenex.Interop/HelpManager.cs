@@ -9,18 +9,18 @@ namespace Garvenex
 
         /// Return Type: IHelpManager*
         [DllImportAttribute(DllName, EntryPoint = "GARVENEX_getIHelpManager", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        protected static extern System.IntPtr GARVENEX_getIHelpManager();
+        protected static extern global::System.IntPtr GARVENEX_getIHelpManager();
 
         /// Return Type: IHelp*
         ///pHelpManager: IHelpManager*
         ///sUri: wchar_t*
         [DllImportAttribute(DllName, EntryPoint = "GARVENEX_IHELPMANAGER_CreateHelp", ExactSpelling = true)]
-        private static extern System.IntPtr GARVENEX_IHELPMANAGER_CreateHelp(System.IntPtr pHelpManager, [MarshalAsAttribute(UnmanagedType.LPWStr)] string sUri);
+        private static extern global::System.IntPtr GARVENEX_IHELPMANAGER_CreateHelp(global::System.IntPtr pHelpManager, [MarshalAsAttribute(UnmanagedType.LPWStr)] string sUri);
 
         /// Return Type: void
         ///pHelpManager: IHelpManager*
         [DllImportAttribute(DllName, EntryPoint = "GARVENEX_IHELPMANAGER_Release", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        protected static extern void GARVENEX_IHELPMANAGER_Release(System.IntPtr pHelpManager);
+        protected static extern void GARVENEX_IHELPMANAGER_Release(global::System.IntPtr pHelpManager);
 
         public HelpManager()
         {

@@ -41,7 +41,7 @@ namespace Garvenex
 			if (!string.IsNullOrEmpty(sError))
 			{
 				string sMsg = LastErrorMessage;
-				if (String.IsNullOrEmpty(sMsg)) sMsg = "Unknown exception";
+				if (string.IsNullOrEmpty(sMsg)) sMsg = "Unknown exception";
 
 				switch (sError)
 				{
@@ -49,16 +49,16 @@ namespace Garvenex
 						return new UnauthorizedAccessException(sMsg);
 
 					case "FileFormatNotSupportedError":
-						return new System.IO.FileFormatException(sMsg);
+						return new global::System.IO.FileFormatException(sMsg);
 
 					case "FileCorruptedError":
-						return new System.IO.FileLoadException(sMsg);
+						return new global::System.IO.FileLoadException(sMsg);
 
 					case "FileNotFoundError":
-						return new System.IO.FileNotFoundException(sMsg);
+						return new global::System.IO.FileNotFoundException(sMsg);
 
 					case "FileError":
-						return new System.IO.FileLoadException(sMsg);
+						return new global::System.IO.FileLoadException(sMsg);
 
 					default:
 						return new Error(sError, sMsg);

@@ -17,7 +17,7 @@ namespace Garvenex
         /// Simply returns an enumeration of all the Root Uris in the Garvenex.FileSystem
         /// </summary>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
         private static extern IntPtr GARVENEX_FileSystemManagerGetRootURIEnum();
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace Garvenex
         /// </summary>
         /// <param name="myEnum"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
         private static extern IntPtr GARVENEX_FileSystemGetNextRootUri(IntPtr myEnum);
 
         /// <summary>
@@ -35,8 +35,8 @@ namespace Garvenex
         /// </summary>
         /// <param name="sUri"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
-        private static extern IntPtr GARVENEX_FileSystemManagerTraceFromRootEnum([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        private static extern IntPtr GARVENEX_FileSystemManagerTraceFromRootEnum([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
 
         /// <summary>
         /// Imported from garvenex.dll
@@ -44,7 +44,7 @@ namespace Garvenex
         /// </summary>
         /// <param name="myEnum"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
         private static extern IntPtr GARVENEX_FileSystemGetNextTraceFromRootUri(IntPtr myEnum);
 
         /// <summary>
@@ -53,8 +53,8 @@ namespace Garvenex
         /// </summary>
         /// <param name="sUri"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
-        private static extern IntPtr GARVENEX_FileSystemManagerGetFileObject([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        private static extern IntPtr GARVENEX_FileSystemManagerGetFileObject([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
 
         /// <summary>
         /// Imported from garvenex.dll
@@ -63,8 +63,8 @@ namespace Garvenex
         /// <param name="sUri"></param>
         /// <param name="sMask"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
-        private static extern IntPtr GARVENEX_FileSystemManagerCreateFolderContentsCursor([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri, [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sMask);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        private static extern IntPtr GARVENEX_FileSystemManagerCreateFolderContentsCursor([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri, [global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sMask);
 
 
         /// <summary>
@@ -73,31 +73,31 @@ namespace Garvenex
         /// </summary>
         /// <param name="sUri"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
-        private static extern IntPtr GARVENEX_FileSystemManagerCreateVirtualFolderContentsCursor([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        private static extern IntPtr GARVENEX_FileSystemManagerCreateVirtualFolderContentsCursor([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
 
         /// <summary>
         /// C# wrapper for Garvenex.FileSystemManager::isVolumeID
         /// </summary>
         /// <param name="sId"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
-        private static extern int GARVENEX_FileSystemManagerIsVolumeID([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sId);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        private static extern int GARVENEX_FileSystemManagerIsVolumeID([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sId);
 
         /// <summary>
         /// Wrapper for Garvenex.FileSystemManager::getVolumeIDEnum
         /// </summary>
         /// <param name="sURIScheme"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
-        private static extern IntPtr GARVENEX_FileSystemManagerGetVolumeIDEnum([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sURIScheme);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        private static extern IntPtr GARVENEX_FileSystemManagerGetVolumeIDEnum([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sURIScheme);
 
         /// <summary>
         /// Wrapper for Garvenex.FileSystemGetNextVolumeID( Garvenex.Enum myEnum )
         /// </summary>
         /// <param name="myEnum"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
         private static extern IntPtr GARVENEX_FileSystemGetNextVolumeID(IntPtr myEnum);
 
         /// <summary>
@@ -105,8 +105,8 @@ namespace Garvenex
         /// </summary>
         /// <param name="sId"></param>
         /// <returns> This is the internal object of the GARVENEX_FileSystemVolume_t type, which is wrapped into the Garvenex.FileSystemVolume object in the C# code</returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
-        private static extern IntPtr GARVENEX_FileSystemManagerGetVolume([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sId);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        private static extern IntPtr GARVENEX_FileSystemManagerGetVolume([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sId);
 
         /// <summary>
         /// Returns the FileSystemManagerObject object, which is the given URI is located on
@@ -114,32 +114,32 @@ namespace Garvenex
         /// </summary>
         /// <param name="sUri"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
-        private static extern IntPtr GARVENEX_FileSystemManagerGetVolumeFromURI([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        private static extern IntPtr GARVENEX_FileSystemManagerGetVolumeFromURI([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
 
         /// <summary>
         /// Wraps the Garvenex.FileSystemManager::FileExists method into an externally callable function import
         /// </summary>
         /// <param name="sUri"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
-        private static extern int GARVENEX_FileSystemManagerFileExists([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        private static extern int GARVENEX_FileSystemManagerFileExists([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
 
         /// <summary>
         /// Wraps the Garvenex.FileSystemManager::FolderExists method into an externally callable function import
         /// </summary>
         /// <param name="sUri"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
-        private static extern int GARVENEX_FileSystemManagerFolderExists([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        private static extern int GARVENEX_FileSystemManagerFolderExists([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
 
         /// <summary>
         /// Wraps the Garvenex.FileSystemManager::GetAvailablerSpaceInFolder method into an externally callable function import
         /// </summary>
         /// <param name="sUri"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
-        unsafe protected static extern long GARVENEX_FileSystemManagerGetAvailableSpaceInFolder([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        unsafe protected static extern long GARVENEX_FileSystemManagerGetAvailableSpaceInFolder([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
 
         /// <summary>
         /// Wraps the Garvenex.FileSystemManager::AddVolumeListener into an externally callable function import
@@ -147,7 +147,7 @@ namespace Garvenex
         /// <param name="addCallback"></param>
         /// <param name="removeCallback"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
         unsafe private static extern IntPtr GARVENEX_FileSystemManagerAddVolumeListener(FileSystemVolumeListenerDataHolder.OnVolumeAddedCallback addCallback, FileSystemVolumeListenerDataHolder.OnVolumeRemovedCallback removeCallback);
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace Garvenex
         /// </summary>
         /// <param name="internalListener"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true)]
         private static extern int GARVENEX_FileSystemManagerRemoveVolumeListener(IntPtr internalListener);
 
         #endregion        
@@ -574,15 +574,15 @@ namespace Garvenex
             /// This is the function prototype that is going to register the volume added listener with the internal Garvenex::FileSystemManager instance
             /// </summary>
             /// <param name="sAddedUri"></param>
-            [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.StdCall)]
-            public delegate void OnVolumeAddedCallback([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sAddedUri);
+            [global::System.Runtime.InteropServices.UnmanagedFunctionPointer(global::System.Runtime.InteropServices.CallingConvention.StdCall)]
+            public delegate void OnVolumeAddedCallback([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sAddedUri);
 
             /// <summary>
             /// This is the function prototype that is going to register the volume removed lisetner with the internal Garvenex::FileSystemManager instance
             /// </summary>
             /// <param name="sRemovedUri"></param>
-            [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.StdCall)]
-            public delegate void OnVolumeRemovedCallback([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sRemovedUri);
+            [global::System.Runtime.InteropServices.UnmanagedFunctionPointer(global::System.Runtime.InteropServices.CallingConvention.StdCall)]
+            public delegate void OnVolumeRemovedCallback([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sRemovedUri);
 
 
             private OnVolumeAddedCallback m_addCallback;

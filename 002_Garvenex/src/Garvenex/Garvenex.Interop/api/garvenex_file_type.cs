@@ -18,7 +18,7 @@ namespace Garvenex
         /// </summary>
         /// <param name="pEnum"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         unsafe protected static extern IntPtr GARVENEX_FileTypeGetIconURI( IntPtr pEnum );
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace Garvenex
         /// </summary>
         /// <param name="pEnum"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         unsafe protected static extern IntPtr GARVENEX_FileTypeGetDisplayName(IntPtr pEnum);
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace Garvenex
         /// </summary>
         /// <param name="pEnum"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         unsafe protected static extern IntPtr GARVENEX_FileTypeGetAssociatedApplicationName(IntPtr pEnum);
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace Garvenex
         /// </summary>
         /// <param name="pEnum"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         unsafe protected static extern IntPtr GARVENEX_FileTypeGetAssociatedApplicationURI(IntPtr pEnum);
         
 

@@ -7,11 +7,11 @@ namespace Garvenex
 {
     public unsafe class FileTypesManager
     {
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
-        protected static extern IntPtr GARVENEX_FileTypeGetFileTypeFromExtension([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sExt);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
+        protected static extern IntPtr GARVENEX_FileTypeGetFileTypeFromExtension([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sExt);
 
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
-        protected static extern IntPtr GARVENEX_FileTypeGetFileTypeFromURI([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
+        protected static extern IntPtr GARVENEX_FileTypeGetFileTypeFromURI([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
 
         /// <summary>
         /// Returns the WIN32 FileType from the given extension string. Even for those that have no Extension

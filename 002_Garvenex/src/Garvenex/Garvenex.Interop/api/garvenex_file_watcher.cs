@@ -19,7 +19,7 @@ namespace Garvenex
         /// Wrapper for the Garvenex.FileWatcher::createWin32 method
         /// </summary>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         protected static extern IntPtr GARVENEX_FileWatcherCreateWin32();
 
         /// <summary>
@@ -28,8 +28,8 @@ namespace Garvenex
         /// <param name="sFolderUri"></param>
         /// <param name="bWithSubdirs"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
-        protected static extern IntPtr GARVENEX_FileWatcherCreateWithUriWin32([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sFolderUri, bool bWithSubdirs);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
+        protected static extern IntPtr GARVENEX_FileWatcherCreateWithUriWin32([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sFolderUri, bool bWithSubdirs);
 
         /// <summary>
         /// Wrapper for the Garvenex.FileWatcher::addUri method
@@ -38,15 +38,15 @@ namespace Garvenex
         /// <param name="sFolderUri"></param>
         /// <param name="bWithSubdirs"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
-        protected static extern Int32 GARVENEX_FileWatcherAddUri(IntPtr pWatcher, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sFolderUri, bool bWithSubdirs);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
+        protected static extern Int32 GARVENEX_FileWatcherAddUri(IntPtr pWatcher, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sFolderUri, bool bWithSubdirs);
 
         /// <summary>
         /// Wrapper for the Garvenex.FileWatcher::clear method
         /// </summary>
         /// <param name="pWatcher"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         protected static extern Int32 GARVENEX_FileWatcherClear(IntPtr pWatcher);
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace Garvenex
         /// <param name="changedCallback"></param>
         /// <param name="renamedCallback"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         protected static extern IntPtr GARVENEX_FileWatcherAddListener(IntPtr pWatcher, FileWatcherListenerDataHolder.OnChangedCallback changedCallback, FileWatcherListenerDataHolder.OnRenamedCallback renamedCallback );
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace Garvenex
         /// <param name="pWatcher"></param>
         /// <param name="internalListener"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         protected static extern IntPtr GARVENEX_FileWatcherRemoveListener(IntPtr pWatcher, IntPtr internalListener);
 
 
@@ -185,7 +185,7 @@ namespace Garvenex
                 {
                     if(this.m_aWatcherListenerMap.Count > 0)
                     {
-                        System.Collections.Generic.List<FileWatcherListenerDataHolder> listeners = this.m_aWatcherListenerMap.Values.ToList<FileWatcherListenerDataHolder>();
+                        global::System.Collections.Generic.List<FileWatcherListenerDataHolder> listeners = this.m_aWatcherListenerMap.Values.ToList<FileWatcherListenerDataHolder>();
                         if (listeners != null)
                         {
                             foreach (FileWatcherListenerDataHolder listenerWrapper in listeners)
@@ -254,11 +254,11 @@ namespace Garvenex
             }
 
 
-            [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.StdCall)]
-            public delegate void OnChangedCallback([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri, [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U4)] IFileWatcherListener.EventType type );
+            [global::System.Runtime.InteropServices.UnmanagedFunctionPointer(global::System.Runtime.InteropServices.CallingConvention.StdCall)]
+            public delegate void OnChangedCallback([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri, [global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U4)] IFileWatcherListener.EventType type );
 
-            [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.StdCall)]
-            public delegate void OnRenamedCallback([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri, [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sNewUri);
+            [global::System.Runtime.InteropServices.UnmanagedFunctionPointer(global::System.Runtime.InteropServices.CallingConvention.StdCall)]
+            public delegate void OnRenamedCallback([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri, [global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sNewUri);
 
             private OnChangedCallback m_changedCallback;
 

@@ -12,7 +12,7 @@ namespace Garvenex
         /// </summary>
         /// <param name="instance"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         unsafe protected static extern IntPtr GARVENEX_FileSystemVolumeGetId(IntPtr instance);
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace Garvenex
         /// </summary>
         /// <param name="instance"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         unsafe protected static extern IntPtr GARVENEX_FileSystemVolumeGetLabel(IntPtr instance);
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace Garvenex
         /// </summary>
         /// <param name="instance"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         unsafe protected static extern IntPtr GARVENEX_FileSystemVolumeGetMountURIEnum(IntPtr instance);
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace Garvenex
         /// </summary>
         /// <param name="pEnum"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         unsafe protected static extern IntPtr GARVENEX_FileSystemGetNextMountURI(IntPtr pEnum);
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Garvenex
         /// </summary>
         /// <param name="pEnum"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         unsafe protected static extern Int64 GARVENEX_FileSystemVolumeGetFreeSpace(IntPtr pEnum);
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace Garvenex
         /// </summary>
         /// <param name="instance"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         unsafe protected static extern IntPtr GARVENEX_FileSystemVolumeGetDeviceName(IntPtr instance);
 
         /// <summary>
@@ -61,8 +61,8 @@ namespace Garvenex
         /// <param name="instance"></param>
         /// <param name="sUri"></param>
         /// <returns></returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
-        unsafe protected static extern IntPtr GARVENEX_FileSystemVolumeGetPhysicalSerialNumber(IntPtr instance, [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
+        unsafe protected static extern IntPtr GARVENEX_FileSystemVolumeGetPhysicalSerialNumber(IntPtr instance, [global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
         
         /// <summary>
         /// Only constructor available. Is only called from the factory Garvenex.FileSystemManager object

@@ -7,7 +7,7 @@ namespace Garvenex
         /// <summary>
         /// Creates the internal Win32 file system instance
         /// </summary>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
         protected static extern IntPtr GARVENEX_FileSystemCreateWin32();
 
         /// <summary>
@@ -17,8 +17,8 @@ namespace Garvenex
         /// <param name="pFileSystem"></param>
         /// <param name="sUri"></param>
         /// <returns>Returns the C++-wrapped Garvenex Uri string. The string will be Null if errors occurred, but has to be Null-checkec by the C# caller</returns>
-        [System.Runtime.InteropServices.DllImport("garvenex.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
-        protected static extern IntPtr GARVENEX_FileSystemWin32toFileURI(IntPtr pFileSystem, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
+        [global::System.Runtime.InteropServices.DllImport("garvenex.dll", CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
+        protected static extern IntPtr GARVENEX_FileSystemWin32toFileURI(IntPtr pFileSystem, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.LPWStr)] string sUri);
 
 
         public FileSystemWin32() : base(IntPtr.Zero)
@@ -26,7 +26,7 @@ namespace Garvenex
             this.instance = GARVENEX_FileSystemCreateWin32();
             if(instance == IntPtr.Zero)
             {
-                throw new System.Exception("Could not create garvenex::win32::CFileManager");
+                throw new global::System.Exception("Could not create garvenex::win32::CFileManager");
             }
         }
 
