@@ -149,6 +149,7 @@ void registerFileSystem(IFileSystem* pFileSystem);          // adds a reference
 void unregisterFileSystem(IFileSystem* pFileSystem);
 IFileSystem* fileSystemFor(const ustr& sUri);               // a new reference, NULL when none
 IFileSystem* localFileSystem();                             // a new reference
+std::vector<ustr> registeredRootUris();                     // file:/// and the roots of every registered file system
 bool matchMask(const ustr& sName, const ustr& sMask);       // "*.jpg;*.png", case-insensitive; empty matches all
 FileObjectCursor* createCursor(IFileSystem* pFileSystem, const ustr& sFolderUri, const ustr& sMask);  // NULL (error set) when not a folder
 bool writeFile(const std::string& sPath, const std::string& bytes);

@@ -24,7 +24,20 @@ namespace Example
 			Console.WriteLine("Parent:     " + uri.ParentFolderURI);
 			#endregion
 
-			return 0;
+			#region Copy the file into a temp folder, printing progress
+			Garvenex.Uri folder = Garvenex.System.CreateTempFolder("example-", "");
+			Garvenex.Uri target = new Garvenex.Uri(folder + uri.EscapedFilename);
+			Garvenex.System.CopyFile(uri, target, true, (position, total) =>
+			{
+				Console.WriteLine("Copied:     " + (total > 0 ? position * 100 / total : 100) + "%");
+				return true;
+			});
+			Exception error = Garvenex.Error.GetLast();
+			Console.WriteLine(error == null ? "Copy:       " + target + " (" + Garvenex.System.GetFileSize(target) + " bytes)" : "Copy failed: " + error.Message);
+			Garvenex.System.DeleteAllCreatedTempFiles();
+			#endregion
+
+			return error == null ? 0 : 1;
 		}
 	}
 }
