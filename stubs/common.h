@@ -24,6 +24,7 @@ char16_t* dupW8(const std::string& s);      // the same from UTF-8
 ustr lower(const ustr& s);                  // ASCII lower case
 bool startsWith(const ustr& s, const ustr& prefix);
 std::string tempDir();                      // $TMPDIR, else /tmp
+std::string xdgUserDir(const std::string& sName, const std::string& sFallback);   // ~/.config/user-dirs.dirs, else ~/<fallback>
 
 // ---- objects: one reference per pointer handed to the C#, released by GARVENEX_IBase_Release ----
 struct IBase

@@ -82,22 +82,6 @@ IFileSystem* localFileSystem()
 	return &s_local;
 }
 
-// An XDG user folder from ~/.config/user-dirs.dirs (XDG_<key>_DIR="$HOME/..."), else $HOME/<fallback>.
-static std::string xdgUserDir(const std::string& sKey, const std::string& sFallback)
-{
-	const char* h = getenv("HOME");
-	std::string home = h ? h : "";
-	const char* c = getenv("XDG_CONFIG_HOME");
-	std::ifstream in((c && *c) ? std::string(c) + "/user-dirs.dirs" : home + "/.config/user-dirs.dirs");
-	std::string line, prefix = "XDG_" + sKey + "_DIR=\"";
-	while (std::getline(in, line)) {
-		if (line.compare(0, prefix.size(), prefix) != 0 || line.back() != '"') continue;
-		std::string v = line.substr(prefix.size(), line.size() - prefix.size() - 1);
-		return v.compare(0, 5, "$HOME") == 0 ? home + v.substr(5) : v;
-	}
-	return home + "/" + sFallback;
-}
-
 EXPORT IFileSystem* GARVENEX_FileSystemCreateWin32()
 {
 	return localFileSystem();

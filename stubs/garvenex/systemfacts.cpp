@@ -21,7 +21,7 @@ static std::string home()
 }
 
 // An XDG user folder: from ~/.config/user-dirs.dirs (XDG_<NAME>_DIR="$HOME/..."), else ~/<fallback>.
-static std::string xdgUserDir(const std::string& sName, const std::string& sFallback)
+std::string xdgUserDir(const std::string& sName, const std::string& sFallback)
 {
 	const char* sConfig = getenv("XDG_CONFIG_HOME");
 	std::ifstream in(((sConfig && *sConfig) ? std::string(sConfig) : home() + "/.config") + "/user-dirs.dirs");
