@@ -24,6 +24,26 @@ namespace Example
 			Console.WriteLine("Parent:     " + uri.ParentFolderURI);
 			#endregion
 
+			#region FreeDB: a disc of the shipped catalogue, found by its table of contents
+			var freedb = (Portal.FreeDB.FreeDB)Portal.PortalManager.CreatePortalByName("FreeDB");
+			Portal.FreeDB.Query query = freedb.CreateQuery();
+			long start = 0;
+			foreach (long seconds in new long[] { 440, 590, 310, 665 })     // the track lengths; a second is 75 blocks
+			{
+				query.AddTrack(start, seconds * 75, start == 0 ? 150 : 0);
+				start += seconds * 75;
+			}
+			Portal.FreeDB.QueryResponse response = freedb.Query(query);
+			for (int n = 0; n < response.Count; n++)
+			{
+				Portal.FreeDB.QueryResult disc = response.getResult(n);
+				Console.WriteLine("Disc:       " + disc.ID + " (" + disc.Genre + "): " + disc.Artist + " - " + disc.AlbumName + ", " + disc.Year);
+				Portal.FreeDB.ReadResponse tracks = freedb.Read(disc);
+				for (int i = 0; i < tracks.TrackCount; i++)
+					Console.WriteLine("  " + (i + 1) + ". " + tracks.getTitle(i));
+			}
+			#endregion
+
 			return 0;
 		}
 	}

@@ -49,7 +49,7 @@ namespace Portal
 		public override void Dispose()
 		{
 			PORTAL_PortalSetCallback(this.Instance, null, System.IntPtr.Zero);
-			Marshal.Release(thisComFunctionPointer);
+			if (!Environment.HasShutdownStarted) Marshal.Release(thisComFunctionPointer);   // Mono has freed the CCW by then
 			base.Dispose();
 		}
 
