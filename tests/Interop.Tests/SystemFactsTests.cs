@@ -177,6 +177,9 @@ namespace Interop.Tests
 			{
 				try
 				{
+					// until the child has exec'd, it is a copy of mono
+					for (int i = 0; i < 100 && File.ReadAllText("/proc/" + child.Id + "/comm").Trim() != "sleep"; i++)
+						System.Threading.Thread.Sleep(20);
 					var node = All(self.GetChildProcesses()).Single(p => p.ProcessId == child.Id);
 					Assert.Equal("sleep", node.ExecutableName);
 				}
