@@ -108,12 +108,18 @@ void setErrno(const std::string& sPath)
 // ---- global instances ----
 
 static std::mutex s_cleanupMutex;
-static std::vector<std::function<void()>> s_cleanups;
+
+// Built on first use, so that other files may register from their static initializers.
+static std::vector<std::function<void()>>& cleanups()
+{
+	static std::vector<std::function<void()>> s_cleanups;
+	return s_cleanups;
+}
 
 void registerCleanup(std::function<void()> fn)
 {
 	std::lock_guard<std::mutex> lock(s_cleanupMutex);
-	s_cleanups.push_back(fn);
+	cleanups().push_back(fn);
 }
 
 // ---- exports ----
@@ -167,7 +173,7 @@ EXPORT void GARVENEX_CleanupGlobalInstances()
 	std::vector<std::function<void()>> cleanups;
 	{
 		std::lock_guard<std::mutex> lock(s_cleanupMutex);
-		cleanups = s_cleanups;
+		cleanups = ::cleanups();
 	}
 	for (auto& fn : cleanups) fn();
 }

@@ -10,6 +10,14 @@ struct CrashHandlerSettings
 
 static CrashHandlerSettings s_crashHandler;
 
+// Utils.CleanupGlobalInstances drops the settings.
+static const bool s_bCleanupRegistered = (registerCleanup([] {
+	std::lock_guard<std::mutex> lock(s_crashHandler.mutex);
+	s_crashHandler.crashFilePath.clear();
+	s_crashHandler.applicationName.clear();
+	s_crashHandler.applicationVersion.clear();
+}), true);
+
 EXPORT void* GARVENEX_initializeCrashhandler(const char16_t* sCrashFilePath, const char16_t* sApplicationName, const char16_t* sApplicationVersion)
 {
 	std::lock_guard<std::mutex> lock(s_crashHandler.mutex);

@@ -437,3 +437,13 @@ EXPORT int GARVENEX_MEDIA_System_RemoveAudioSystemListener(Listener* p)
 	delete p;
 	return 1;
 }
+
+// Utils.CleanupGlobalInstances: the recordable apps and the listeners are dropped, the devices closed.
+static const bool s_bCleanupRegistered = (registerCleanup([] {
+	std::lock_guard<std::mutex> lock(s_mutex);
+	for (auto& app : s_apps) app.second->release();
+	s_apps.clear();
+	for (Listener* p : s_listeners) delete p;
+	s_listeners.clear();
+	for (Device& d : s_devices) { d.m_bOpened = false; d.m_nState = STATE_STOPPED; d.m_fVolume = 1.0; }
+}), true);

@@ -10,6 +10,13 @@ static std::mutex s_trackerMutex;
 static MemoryCallback s_onAlloc = nullptr, s_onFree = nullptr;
 static void* s_pTrackerUserData = nullptr;
 
+// Utils.CleanupGlobalInstances drops the callbacks.
+static const bool s_bCleanupRegistered = (registerCleanup([] {
+	std::lock_guard<std::mutex> lock(s_trackerMutex);
+	s_onAlloc = s_onFree = nullptr;
+	s_pTrackerUserData = nullptr;
+}), true);
+
 static void track(bool bAlloc, size_t nBytes)
 {
 	MemoryCallback fn;

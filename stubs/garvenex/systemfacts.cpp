@@ -13,6 +13,7 @@
 struct SystemHandle : IStatic {};
 static SystemHandle s_system;
 static std::atomic<int> s_nExecutionState{0};
+static const bool s_bCleanupRegistered = (registerCleanup([] { s_nExecutionState = 0; }), true);   // Utils.CleanupGlobalInstances
 
 static std::string home()
 {

@@ -273,7 +273,10 @@ namespace Interop.Tests
 
 				Assert.True(Debug.WriteLine("FileSystemTests: debug output"));
 				CrashHandler.init(Path.Combine(temp.Path, "crash.log"), "Interop.Tests", "1.0");
+				int nPid = System.Diagnostics.Process.GetCurrentProcess().Id;
+				Assert.NotNull(Garvenex.Media.System.GetRecordableAppByProcessId(nPid, true));
 				Utils.CleanupGlobalInstances();
+				Assert.Null(Garvenex.Media.System.GetRecordableAppByProcessId(nPid));
 				Assert.Equal("file:///", FileSystemManager.GetNextRootURI(FileSystemManager.GetRootURIEnum()).ToString());
 			}
 		}

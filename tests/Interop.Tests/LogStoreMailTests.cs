@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Interop.Tests
 {
+	[Collection("Global state")]    // the mail test sets the outbox in the environment
 	public class LogStoreMailTests
 	{
 		static Log OpenLog(string sPath, int backupCount = 0)
@@ -144,39 +145,45 @@ namespace Interop.Tests
 			{
 				string sOutbox = Path.Combine(dir.Path, "outbox");
 				Environment.SetEnvironmentVariable("GARVENEX_MAIL_OUTBOX", sOutbox);
-				byte[] bytes = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray();
-				string sAttachment = Path.Combine(dir.Path, "data.bin");
-				File.WriteAllBytes(sAttachment, bytes);
-				dir.File("note.txt", "read me");
+				try
+				{
+					byte[] bytes = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray();
+					string sAttachment = Path.Combine(dir.Path, "data.bin");
+					File.WriteAllBytes(sAttachment, bytes);
+					dir.File("note.txt", "read me");
 
-				Assert.True(MailManager.IsMailerAvailable());
-				var mail = MailManager.CreateMail();
-				mail.SetSubject("Report");
-				Assert.False(mail.Send());
-				Assert.NotNull(Error.GetLast());
+					Assert.True(MailManager.IsMailerAvailable());
+					var mail = MailManager.CreateMail();
+					mail.SetSubject("Report");
+					Assert.False(mail.Send());
+					Assert.NotNull(Error.GetLast());
 
-				mail.SetNote("Hello\nworld");
-				mail.AddTORecipient("ann@example.org");
-				mail.AddTORecipient("bob@example.org");
-				mail.AddCCRecipient("cid@example.org");
-				mail.AddAttachmentFile(sAttachment);
-				mail.AddAttachmentFile(Pathes.NativePathToUri(Path.Combine(dir.Path, "note.txt")));
-				Assert.True(mail.Send());
+					mail.SetNote("Hello\nworld");
+					mail.AddTORecipient("ann@example.org");
+					mail.AddTORecipient("bob@example.org");
+					mail.AddCCRecipient("cid@example.org");
+					mail.AddAttachmentFile(sAttachment);
+					mail.AddAttachmentFile(Pathes.NativePathToUri(Path.Combine(dir.Path, "note.txt")));
+					Assert.True(mail.Send());
 
-				string sEml = File.ReadAllText(Directory.GetFiles(sOutbox, "*.eml").Single());
-				Assert.Contains("To: ann@example.org, bob@example.org\r\n", sEml);
-				Assert.Contains("Cc: cid@example.org\r\n", sEml);
-				Assert.Contains("Subject: Report\r\n", sEml);
-				Assert.Contains("Hello\r\nworld", sEml);
-				string sBase64 = Convert.ToBase64String(bytes);
-				Assert.Contains(sBase64.Substring(0, 76) + "\r\n" + sBase64.Substring(76, 76) + "\r\n", sEml);
-				Assert.Contains(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("read me")), sEml);
+					string sEml = File.ReadAllText(Directory.GetFiles(sOutbox, "*.eml").Single());
+					Assert.Contains("To: ann@example.org, bob@example.org\r\n", sEml);
+					Assert.Contains("Cc: cid@example.org\r\n", sEml);
+					Assert.Contains("Subject: Report\r\n", sEml);
+					Assert.Contains("Hello\r\nworld", sEml);
+					string sBase64 = Convert.ToBase64String(bytes);
+					Assert.Contains(sBase64.Substring(0, 76) + "\r\n" + sBase64.Substring(76, 76) + "\r\n", sEml);
+					Assert.Contains(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("read me")), sEml);
 
-				mail.AddAttachmentFile(Path.Combine(dir.Path, "missing.bin"));
-				Assert.False(mail.Send());
-				Assert.IsType<FileNotFoundException>(Error.GetLast());
-				mail.Dispose();
-				Environment.SetEnvironmentVariable("GARVENEX_MAIL_OUTBOX", null);
+					mail.AddAttachmentFile(Path.Combine(dir.Path, "missing.bin"));
+					Assert.False(mail.Send());
+					Assert.IsType<FileNotFoundException>(Error.GetLast());
+					mail.Dispose();
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable("GARVENEX_MAIL_OUTBOX", null);
+				}
 			}
 		}
 	}

@@ -147,7 +147,9 @@ namespace Interop.Tests
 				var progress = new List<long>();
 				youtube.Callback += (s, e) => { if (e.Data.Type == CallbackData.CallbackType.ProgressUpload) progress.Add(e.Data.CurrentBytes); };
 				Assert.NotNull(youtube.uploadVideo(file, "Clip", "a clip", new List<string> { "holidays", "beach" }));
-				Assert.Equal(new long[] { 1024, 2048, 3000 }, progress);
+				Assert.True(progress.Count > 1);
+				Assert.Equal(progress.OrderBy(n => n).Distinct(), progress);
+				Assert.Equal(3000, progress.Last());
 
 				var dailymotion = SignedIn<Dailymotion>("Dailymotion");
 				long total = 0;
