@@ -24,6 +24,7 @@ char16_t* dupW8(const std::string& s);      // the same from UTF-8
 ustr lower(const ustr& s);                  // ASCII lower case
 bool startsWith(const ustr& s, const ustr& prefix);
 std::string tempDir();                      // $TMPDIR, else /tmp
+std::string home();                         // $HOME, else /
 std::string xdgUserDir(const std::string& sName, const std::string& sFallback);   // ~/.config/user-dirs.dirs, else ~/<fallback>
 
 // ---- objects: one reference per pointer handed to the C#, released by GARVENEX_IBase_Release ----
@@ -101,6 +102,7 @@ ustr uriEscape(const ustr& s, const char* keep);          // keep: characters be
 ustr uriUnescape(const ustr& s);
 ustr pathToUri(const std::string& sPath);                 // a folder (existing directory, or trailing '/') gives a folder URI
 std::string uriToPath(const ustr& sUri);                  // "" when not a file URI
+bool pathOf(const ustr& sUri, std::string& sPath);        // uriToPath; false (FileError set) when not a file URI
 ustr parentUri(const ustr& sUri);                         // "" when none
 ustr uriFilename(const ustr& sUri);                       // unescaped last segment of a file URI
 ustr extensionOf(const ustr& sName);                      // ".txt", "" when none
@@ -154,3 +156,12 @@ std::vector<ustr> registeredRootUris();                     // file:/// and the 
 bool matchMask(const ustr& sName, const ustr& sMask);       // "*.jpg;*.png", case-insensitive; empty matches all
 FileObjectCursor* createCursor(IFileSystem* pFileSystem, const ustr& sFolderUri, const ustr& sMask);  // NULL (error set) when not a folder
 bool writeFile(const std::string& sPath, const std::string& bytes);
+bool readFile(const std::string& sPath, std::string& bytes);   // a regular file's bytes; false (errno set, no error set) otherwise
+bool makeDirs(const std::string& sPath);    // mkdir -p; false (error set) when it fails
+ustr fileIconUri(const ustr& sExt);         // the icon URI of a file with that extension ("" for none)
+
+// ---- /proc and the stand-in monitor of SystemInformation ----
+std::string processExe(int nPid);           // the executable's path, "" when unreadable
+std::string processName(int nPid);          // /proc/<pid>/comm, "" when unreadable
+struct MonitorInfo { int x, y, width, height, bitsPerPixel, dpi; };
+const MonitorInfo& standInMonitor();

@@ -3,8 +3,11 @@
 
 #include <cerrno>
 #include <chrono>
+#include <climits>
 #include <cstdio>
 #include <cstring>
+#include <fstream>
+#include <unistd.h>
 
 // ---- strings ----
 
@@ -74,6 +77,29 @@ std::string tempDir()
 {
 	const char* s = getenv("TMPDIR");
 	return (s && *s) ? s : "/tmp";
+}
+
+std::string home()
+{
+	const char* s = getenv("HOME");
+	return (s && *s) ? s : "/";
+}
+
+// ---- processes ----
+
+std::string processExe(int nPid)
+{
+	char buf[PATH_MAX];
+	ssize_t n = readlink(("/proc/" + std::to_string(nPid) + "/exe").c_str(), buf, sizeof(buf) - 1);
+	return n > 0 ? std::string(buf, n) : "";
+}
+
+std::string processName(int nPid)
+{
+	std::ifstream in("/proc/" + std::to_string(nPid) + "/comm");
+	std::string s;
+	std::getline(in, s);
+	return s;
 }
 
 int64_t unixMillisNow()

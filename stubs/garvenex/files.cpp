@@ -12,14 +12,6 @@
 
 typedef int (*ProgressCallback)(int64_t nPosition, int64_t nTotal);   // 0 cancels
 
-// The path of a file URI; sets FileError when it is none.
-static bool pathOf(const char16_t* sUri, std::string& sPath)
-{
-	sPath = uriToPath(U(sUri));
-	if (sPath.empty()) setError("FileError", U(sUri) + u" is not a file URI");
-	return !sPath.empty();
-}
-
 static bool exists(const std::string& sPath)
 {
 	struct stat st;
@@ -30,17 +22,6 @@ static bool failExisting(const std::string& sPath)
 {
 	setError("FileError", fromUtf8(sPath + " exists already"));
 	return false;
-}
-
-// mkdir -p; sets the error when it fails.
-static bool makeDirs(const std::string& sPath)
-{
-	for (size_t slash = 0; slash != std::string::npos; ) {
-		slash = sPath.find('/', slash + 1);
-		std::string part = sPath.substr(0, slash);
-		if (mkdir(part.c_str(), 0777) != 0 && errno != EEXIST) { setErrno(part); return false; }
-	}
-	return true;
 }
 
 static int removeEntry(const char* p, const struct stat*, int, struct FTW*)
@@ -103,7 +84,7 @@ EXPORT int64_t GARVENEX_ISYSTEM_getFileSize(const char16_t* sUri)
 	clearError();
 	std::string p;
 	struct stat st;
-	if (!pathOf(sUri, p)) return 0;
+	if (!pathOf(U(sUri), p)) return 0;
 	if (stat(p.c_str(), &st) != 0) { setErrno(p); return 0; }
 	return st.st_size;
 }
@@ -125,14 +106,14 @@ EXPORT void GARVENEX_ISYSTEM_CopyFile(const char16_t* sSrc, const char16_t* sDst
 {
 	clearError();
 	std::string src, dst;
-	if (pathOf(sSrc, src) && pathOf(sDst, dst)) copyPath(src, dst, bReplace, cb);
+	if (pathOf(U(sSrc), src) && pathOf(U(sDst), dst)) copyPath(src, dst, bReplace, cb);
 }
 
 EXPORT void GARVENEX_ISYSTEM_MoveFileWithProgress(const char16_t* sSrc, const char16_t* sDst, int bReplace, ProgressCallback cb)
 {
 	clearError();
 	std::string src, dst;
-	if (pathOf(sSrc, src) && pathOf(sDst, dst)) movePath(src, dst, bReplace, cb);
+	if (pathOf(U(sSrc), src) && pathOf(U(sDst), dst)) movePath(src, dst, bReplace, cb);
 }
 
 EXPORT void GARVENEX_ISYSTEM_MoveFile(const char16_t* sSrc, const char16_t* sDst, int bReplace)
@@ -144,7 +125,7 @@ EXPORT int GARVENEX_ISYSTEM_DeleteFile(const char16_t* sUri)
 {
 	clearError();
 	std::string p;
-	if (!pathOf(sUri, p)) return 0;
+	if (!pathOf(U(sUri), p)) return 0;
 	if (unlink(p.c_str()) == 0) return 1;
 	setErrno(p);
 	return 0;
@@ -155,11 +136,10 @@ EXPORT int GARVENEX_ISYSTEM_DeleteFileToRecycleBin(const char16_t* sUri)
 {
 	clearError();
 	std::string p;
-	if (!pathOf(sUri, p)) return 0;
+	if (!pathOf(U(sUri), p)) return 0;
 	if (!exists(p)) { errno = ENOENT; setErrno(p); return 0; }
 	const char* data = getenv("XDG_DATA_HOME");
-	const char* home = getenv("HOME");
-	std::string trash = (data && *data) ? std::string(data) + "/Trash" : std::string(home ? home : "") + "/.local/share/Trash";
+	std::string trash = (data && *data) ? std::string(data) + "/Trash" : home() + "/.local/share/Trash";
 	std::string base = p.substr(p.rfind('/') + 1), name = base;
 	if (!makeDirs(trash + "/files") || !makeDirs(trash + "/info")) return 0;
 	int fd;
@@ -182,7 +162,7 @@ EXPORT void* GARVENEX_ISYSTEM_CreateFolder(const char16_t* sUri, int bFailExist)
 {
 	clearError();
 	std::string p;
-	if (!pathOf(sUri, p)) return nullptr;
+	if (!pathOf(U(sUri), p)) return nullptr;
 	if (exists(p)) { if (bFailExist) failExisting(p); return nullptr; }
 	makeDirs(p);
 	return nullptr;
@@ -192,14 +172,14 @@ EXPORT int GARVENEX_ISYSTEM_DeleteNonEmptyFolder(const char16_t* sUri)
 {
 	clearError();
 	std::string p;
-	return pathOf(sUri, p) && removeTree(p);
+	return pathOf(U(sUri), p) && removeTree(p);
 }
 
 EXPORT char16_t* GARVENEX_ISYSTEM_createFolderWithUniqueName(const char16_t* sParentUri, const char16_t* sPrefix, const char16_t* sSuffix)
 {
 	clearError();
 	std::string parent;
-	if (!pathOf(sParentUri, parent)) return nullptr;
+	if (!pathOf(U(sParentUri), parent)) return nullptr;
 	if (parent.back() != '/') parent += '/';
 	for (int i = 1; ; i++) {
 		std::string p = parent + toUtf8(U(sPrefix)) + std::to_string(i) + toUtf8(U(sSuffix));

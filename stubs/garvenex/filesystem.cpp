@@ -4,7 +4,11 @@
 #include "../common.h"
 
 #include <algorithm>
+#include <cerrno>
 #include <cstdio>
+#include <fstream>
+#include <sstream>
+#include <sys/stat.h>
 
 // ---- the interfaces of common.h ----
 
@@ -157,15 +161,48 @@ bool writeFile(const std::string& sPath, const std::string& bytes)
 	return ok;
 }
 
+bool readFile(const std::string& sPath, std::string& bytes)
+{
+	struct stat st;
+	if (stat(sPath.c_str(), &st) != 0) return false;
+	if (!S_ISREG(st.st_mode)) { errno = EISDIR; return false; }
+	std::ifstream in(sPath, std::ios::binary);
+	if (!in) return false;
+	std::ostringstream out;
+	out << in.rdbuf();
+	bytes = out.str();
+	return true;
+}
+
+bool makeDirs(const std::string& sPath)
+{
+	for (size_t slash = 0; slash != std::string::npos; ) {
+		slash = sPath.find('/', slash + 1);
+		std::string part = sPath.substr(0, slash);
+		if (mkdir(part.c_str(), 0777) != 0 && errno != EEXIST) { setErrno(part); return false; }
+	}
+	return true;
+}
+
+bool pathOf(const ustr& sUri, std::string& sPath)
+{
+	sPath = uriToPath(sUri);
+	if (sPath.empty()) setError("FileError", sUri + u" is not a file URI");
+	return !sPath.empty();
+}
+
+ustr fileIconUri(const ustr& sExt)
+{
+	return sExt.empty() ? ustr(u"icon:file") : u"icon:file?ext=" + uriEscape(lower(sExt), "");
+}
+
 // ---- GARVENEX_FileSystem*: any file system ----
 
 EXPORT void* GARVENEX_FileSystem_CopyFile(IFileSystem* pFileSystem, const char16_t* sSrcUri, const char16_t* sDstUri)
 {
 	clearError();
-	std::string bytes, dst = uriToPath(U(sDstUri));
-	if (!pFileSystem) return nullptr;
-	if (dst.empty()) setError("FileError", U(sDstUri) + u" is not a file URI");
-	else if (pFileSystem->read(U(sSrcUri), bytes)) writeFile(dst, bytes);
+	std::string bytes, dst;
+	if (pFileSystem && pathOf(U(sDstUri), dst) && pFileSystem->read(U(sSrcUri), bytes)) writeFile(dst, bytes);
 	return nullptr;
 }
 
@@ -227,8 +264,7 @@ EXPORT char16_t* GARVENEX_FileObjectGetIconURI(FileObject* p, int bOpen)
 	const FileInfo* i = infoOf(p);
 	if (!i) return nullptr;
 	if (i->type == 2) return dupW(bOpen ? u"icon:folder-open" : u"icon:folder");
-	ustr ext = extensionOf(i->name);
-	return dupW(ext.empty() ? ustr(u"icon:file") : u"icon:file?ext=" + uriEscape(lower(ext), ""));
+	return dupW(fileIconUri(extensionOf(i->name)));
 }
 
 EXPORT int GARVENEX_FileObjectCursorNext(FileObjectCursor* p)

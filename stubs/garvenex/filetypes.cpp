@@ -39,7 +39,7 @@ EXPORT char16_t* GARVENEX_FileTypeGetDisplayName(FileType* p)
 EXPORT char16_t* GARVENEX_FileTypeGetIconURI(FileType* p)
 {
 	if (!p) return nullptr;
-	return dupW(p->m_sExt.empty() ? ustr(u"icon:file") : u"icon:file?ext=" + uriEscape(p->m_sExt, ""));
+	return dupW(fileIconUri(p->m_sExt));
 }
 
 EXPORT char16_t* GARVENEX_FileTypeGetAssociatedApplicationName(FileType*) { return nullptr; }

@@ -143,10 +143,8 @@ EXPORT FileWatcher* GARVENEX_FileWatcherCreateWin32()
 EXPORT int GARVENEX_FileWatcherAddUri(FileWatcher* p, const char16_t* sFolderUri, int bWithSubdirs)
 {
 	clearError();
-	std::string path = uriToPath(U(sFolderUri));
-	if (!p) return 0;
-	if (path.empty()) { setError("FileError", U(sFolderUri) + u" is not a file URI"); return 0; }
-	return p->add(path, bWithSubdirs);
+	std::string path;
+	return p && pathOf(U(sFolderUri), path) ? p->add(path, bWithSubdirs) : 0;
 }
 
 // A folder that cannot be watched gives no instance (error set).

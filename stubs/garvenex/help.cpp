@@ -3,8 +3,6 @@
 #include "../common.h"
 
 #include <cstdio>
-#include <fstream>
-#include <sstream>
 #include <sys/stat.h>
 
 struct HelpManagerObject : IStatic {};
@@ -54,10 +52,9 @@ EXPORT int GARVENEX_IHELP_ShowTopic(HelpObject* p, const char16_t* sTopic)
 	std::string sTopic8 = toUtf8(U(sTopic));
 	printf("help: %s #%s\n", p->m_sPath.c_str(), sTopic8.c_str());
 	fflush(stdout);
-	std::ifstream in(p->m_sPath, std::ios::binary);
-	std::stringstream content;
-	content << in.rdbuf();
-	return content.str().find(sTopic8) != std::string::npos ? 1 : 0;
+	std::string content;
+	readFile(p->m_sPath, content);
+	return content.find(sTopic8) != std::string::npos ? 1 : 0;
 }
 
 EXPORT void GARVENEX_IHELP_Release(IBase* p)

@@ -4,8 +4,6 @@
 
 #include <dirent.h>
 #include <fcntl.h>
-#include <fstream>
-#include <sstream>
 #include <sys/stat.h>
 
 static int64_t micros(const struct statx_timestamp& t)
@@ -28,13 +26,6 @@ static bool statPath(const std::string& sPath, FileInfo& info)
 	return true;
 }
 
-static std::string pathOf(const ustr& sUri)
-{
-	std::string p = uriToPath(sUri);
-	if (p.empty()) setError("FileError", sUri + u" is not a file URI");
-	return p;
-}
-
 struct LocalFileSystem : IFileSystem
 {
 	void addRef() override {}
@@ -44,15 +35,16 @@ struct LocalFileSystem : IFileSystem
 
 	bool stat(const ustr& sUri, FileInfo& info) override
 	{
-		std::string p = pathOf(sUri);
-		return !p.empty() && statPath(p, info);
+		std::string p;
+		return pathOf(sUri, p) && statPath(p, info);
 	}
 
 	bool list(const ustr& sFolderUri, std::vector<FileInfo>& items) override
 	{
-		std::string p = pathOf(sFolderUri);
-		DIR* d = p.empty() ? nullptr : opendir(p.c_str());
-		if (!d) { if (!p.empty()) setErrno(p); return false; }
+		std::string p;
+		if (!pathOf(sFolderUri, p)) return false;
+		DIR* d = opendir(p.c_str());
+		if (!d) { setErrno(p); return false; }
 		if (p.back() != '/') p += '/';
 		while (dirent* e = readdir(d)) {
 			std::string name = e->d_name;
@@ -65,13 +57,9 @@ struct LocalFileSystem : IFileSystem
 
 	bool read(const ustr& sUri, std::string& bytes) override
 	{
-		std::string p = pathOf(sUri);
-		if (p.empty()) return false;
-		std::ifstream in(p, std::ios::binary);
-		if (!in) { setErrno(p); return false; }
-		std::ostringstream ss;
-		ss << in.rdbuf();
-		bytes = ss.str();
+		std::string p;
+		if (!pathOf(sUri, p)) return false;
+		if (!readFile(p, bytes)) { setErrno(p); return false; }
 		return true;
 	}
 };
@@ -96,7 +84,7 @@ EXPORT char16_t* GARVENEX_FileSystemWin32toFileURI(IFileSystem* pFileSystem, con
 	if (scheme == u"file") return dupW(U(sUri));
 	if (scheme != u"computer") return nullptr;
 	std::string name = toUtf8(lower(u.host)), dir;
-	if (name == "home") dir = getenv("HOME") ? getenv("HOME") : "/";
+	if (name == "home") dir = home();
 	else if (name == "mydocs") dir = xdgUserDir("DOCUMENTS", "Documents");
 	else if (name == "mymusic") dir = xdgUserDir("MUSIC", "Music");
 	else if (name == "mypictures") dir = xdgUserDir("PICTURES", "Pictures");

@@ -129,31 +129,26 @@ static std::string fileFacts(const std::string& sPath)
 	return sPath + ": " + std::to_string((long long)st.st_size) + " bytes, modified " + formatTime((int64_t)st.st_mtime * 1000);
 }
 
-static std::string readFirstLine(const std::string& sPath)
-{
-	std::ifstream in(sPath);
-	std::string s;
-	std::getline(in, s);
-	return s;
-}
-
 static void executableInfos(const char16_t* c)
 {
-	char sPath[4096];
-	ssize_t n = readlink("/proc/self/exe", sPath, sizeof(sPath) - 1);
-	sPath[n < 0 ? 0 : n] = 0;
-	info(c, "Executable " + fileFacts(sPath));
+	info(c, "Executable " + fileFacts(processExe(getpid())));
 	info(c, "Process id " + std::to_string(getpid()));
 }
 
 static void graphicsAdapterInfo(const char16_t* c)
 {
-	info(c, "Graphics adapter: stand-in adapter, 1 monitor, 1920x1080, 32 bits");
+	const MonitorInfo& m = standInMonitor();
+	char s[128];
+	snprintf(s, sizeof(s), "Graphics adapter: stand-in adapter, 1 monitor, %dx%d, %d bits", m.width, m.height, m.bitsPerPixel);
+	info(c, s);
 }
 
 static void displayInfo(const char16_t* c)
 {
-	info(c, "Display 0 (primary): 1920x1080 at 0,0, 32 bits, 96 dpi");
+	const MonitorInfo& m = standInMonitor();
+	char s[128];
+	snprintf(s, sizeof(s), "Display 0 (primary): %dx%d at %d,%d, %d bits, %d dpi", m.width, m.height, m.x, m.y, m.bitsPerPixel, m.dpi);
+	info(c, s);
 }
 
 static void systemInfo(const char16_t* c)
@@ -175,7 +170,7 @@ static void processList(const char16_t* c)
 	std::sort(pids.begin(), pids.end());
 	info(c, "Processes: " + std::to_string(pids.size()));
 	for (int pid : pids) {
-		std::string sName = readFirstLine("/proc/" + std::to_string(pid) + "/comm");
+		std::string sName = processName(pid);
 		if (!sName.empty()) info(c, "Process " + std::to_string(pid) + " " + sName);
 	}
 }
@@ -194,11 +189,8 @@ static void processorInfo(const char16_t* c)
 EXPORT Log* GARVENEX_createTextFileLog(const char16_t* sFileUri, const char16_t* sLockSuffix, const char16_t* sBackupSuffix, int backupCount, int bAutoFlush)
 {
 	clearError();
-	std::string sPath = uriToPath(U(sFileUri));
-	if (sPath.empty()) {
-		setError("FileError", U(sFileUri) + u": not a file URI");
-		return nullptr;
-	}
+	std::string sPath;
+	if (!pathOf(U(sFileUri), sPath)) return nullptr;
 	std::string sBackup = sPath + toUtf8(U(sBackupSuffix));
 	for (int i = backupCount; i >= 1; i--)
 		rename((i == 1 ? sPath : sBackup + std::to_string(i - 1)).c_str(), (sBackup + std::to_string(i)).c_str());

@@ -4,10 +4,8 @@
 #include "../common.h"
 
 #include <ctime>
-#include <fstream>
 #include <pwd.h>
 #include <sstream>
-#include <sys/stat.h>
 #include <unistd.h>
 
 struct Mail : IBase
@@ -137,29 +135,20 @@ EXPORT int GARVENEX_IMAIL_send(Mail* p)
 	m << "--" << sBoundary << "\r\nContent-Type: text/plain; charset=UTF-8\r\nContent-Transfer-Encoding: 8bit\r\n\r\n";
 	m << crlf(p->m_sNote) << "\r\n";
 	for (const std::string& sPath : p->m_attachments) {
-		std::ifstream in(sPath, std::ios::binary);
-		if (!in) {
+		std::string bytes;
+		if (!readFile(sPath, bytes)) {
 			setErrno(sPath);
 			return 0;
 		}
-		std::stringstream bytes;
-		bytes << in.rdbuf();
 		std::string sName = headerValue(sPath.substr(sPath.rfind('/') + 1));
 		m << "--" << sBoundary << "\r\nContent-Type: application/octet-stream; name=\"" << sName << "\"\r\n";
 		m << "Content-Disposition: attachment; filename=\"" << sName << "\"\r\nContent-Transfer-Encoding: base64\r\n\r\n";
-		m << base64(bytes.str(), 76) << "\r\n";
+		m << base64(bytes, 76) << "\r\n";
 	}
 	m << "--" << sBoundary << "--\r\n";
 
 	const char* sOutbox = getenv("GARVENEX_MAIL_OUTBOX");
 	std::string sFolder = sOutbox && *sOutbox ? sOutbox : tempDir() + "/garvenex-outbox";
-	for (size_t i = 1; i <= sFolder.size(); i++)
-		if (i == sFolder.size() || sFolder[i] == '/') mkdir(sFolder.substr(0, i).c_str(), 0777);
-	std::string sFile = sFolder + "/" + sBoundary + ".eml";
-	std::ofstream out(sFile, std::ios::binary);
-	if (!(out << m.str()) || !out.flush()) {
-		setErrno(sFile);
-		return 0;
-	}
-	return 1;
+	makeDirs(sFolder);
+	return writeFile(sFolder + "/" + sBoundary + ".eml", m.str());
 }

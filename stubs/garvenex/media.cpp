@@ -6,7 +6,6 @@
 #include "../common.h"
 
 #include <algorithm>
-#include <climits>
 #include <cmath>
 #include <map>
 #include <unistd.h>
@@ -266,25 +265,6 @@ struct AudioProcess : IBase
 	double m_fVolume = 1.0;
 	bool m_bMuted = false;
 	explicit AudioProcess(int nPid) : m_nPid(nPid) {}
-
-	std::string comm() const
-	{
-		char buf[256] = {};
-		FILE* f = fopen(("/proc/" + std::to_string(m_nPid) + "/comm").c_str(), "r");
-		if (!f) return "";
-		if (!fgets(buf, sizeof(buf), f)) buf[0] = 0;
-		fclose(f);
-		std::string s = buf;
-		if (!s.empty() && s.back() == '\n') s.pop_back();
-		return s;
-	}
-
-	std::string exePath() const
-	{
-		char buf[PATH_MAX];
-		ssize_t n = readlink(("/proc/" + std::to_string(m_nPid) + "/exe").c_str(), buf, sizeof(buf) - 1);
-		return n > 0 ? std::string(buf, n) : "";
-	}
 };
 
 static std::map<int, AudioProcess*> s_apps;         // one reference each
@@ -344,13 +324,13 @@ EXPORT int GARVENEX_MEDIA_AudioProcess_GetMediaProcessId(AudioProcess* p)
 EXPORT StringObject* GARVENEX_MEDIA_AudioProcess_GetExeName(AudioProcess* p)
 {
 	if (!p) return nullptr;
-	std::string s = p->exePath();
-	return new StringObject(fromUtf8(s.empty() ? p->comm() : s.substr(s.rfind('/') + 1)));
+	std::string s = processExe(p->m_nPid);
+	return new StringObject(fromUtf8(s.empty() ? processName(p->m_nPid) : s.substr(s.rfind('/') + 1)));
 }
 
 EXPORT StringObject* GARVENEX_MEDIA_AudioProcess_GetExePath(AudioProcess* p)
 {
-	std::string s = p ? p->exePath() : "";
+	std::string s = p ? processExe(p->m_nPid) : "";
 	return s.empty() ? nullptr : new StringObject(fromUtf8(s));
 }
 
@@ -362,7 +342,7 @@ EXPORT StringObject* GARVENEX_MEDIA_AudioProcess_GetIconPath(AudioProcess* p)
 
 EXPORT StringObject* GARVENEX_MEDIA_AudioProcess_GetDisplayName(AudioProcess* p)
 {
-	return p ? new StringObject(fromUtf8(p->comm())) : nullptr;
+	return p ? new StringObject(fromUtf8(processName(p->m_nPid))) : nullptr;
 }
 
 // A session is active while its process runs, expired after.
@@ -403,7 +383,7 @@ EXPORT Device* GARVENEX_MEDIA_AudioProcess_CreateAppRecorder(AudioProcess* p, in
 {
 	if (!p || !processExists(p->m_nPid)) return nullptr;
 	ustr sPid = fromUtf8(std::to_string(p->m_nPid));
-	return new Device(fromUtf8(p->comm()) + u" (app " + sPid + u")", u"app:" + sPid, false, false, API_APP_RECORDING);
+	return new Device(fromUtf8(processName(p->m_nPid)) + u" (app " + sPid + u")", u"app:" + sPid, false, false, API_APP_RECORDING);
 }
 
 // The stand-in apps play silence.

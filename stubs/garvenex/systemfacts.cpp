@@ -4,7 +4,6 @@
 #include "../common.h"
 
 #include <chrono>
-#include <climits>
 #include <ctime>
 #include <fstream>
 #include <sys/utsname.h>
@@ -13,12 +12,6 @@
 struct SystemHandle : IStatic {};
 static SystemHandle s_system;
 static std::atomic<int> s_nExecutionState{0};
-
-static std::string home()
-{
-	const char* s = getenv("HOME");
-	return (s && *s) ? s : "/";
-}
 
 // An XDG user folder: from ~/.config/user-dirs.dirs (XDG_<NAME>_DIR="$HOME/..."), else ~/<fallback>.
 std::string xdgUserDir(const std::string& sName, const std::string& sFallback)
@@ -77,10 +70,8 @@ EXPORT char16_t* GARVENEX_ISYSTEM_getOSFolder()
 
 EXPORT char16_t* GARVENEX_ISYSTEM_getMainExecutableFile()
 {
-	char buf[PATH_MAX];
-	ssize_t n = readlink("/proc/self/exe", buf, sizeof(buf) - 1);
-	if (n <= 0) return nullptr;
-	return dupW(pathToUri(std::string(buf, n)));
+	std::string s = processExe(getpid());
+	return s.empty() ? nullptr : dupW(pathToUri(s));
 }
 
 EXPORT int GARVENEX_ISYSTEM_isWinXP()

@@ -3,7 +3,6 @@
 // read from /proc.
 #include "../common.h"
 
-#include <climits>
 #include <dirent.h>
 #include <fstream>
 #include <sstream>
@@ -11,8 +10,9 @@
 
 // ---- the stand-in monitor ----
 
-struct MonitorInfo { int x, y, width, height, bitsPerPixel, dpi; };
 static const MonitorInfo s_monitor = { 0, 0, 1920, 1080, 32, 96 };
+
+const MonitorInfo& standInMonitor() { return s_monitor; }
 
 EXPORT int GARVENEX_ISYSTEMINFORMATION_GetMonitorCount() { return 1; }
 EXPORT int GARVENEX_ISYSTEMINFORMATION_GetPrimaryMonitorIndex() { return 0; }
@@ -64,9 +64,8 @@ static ProcessNode* readProcess(int nPid)
 	ProcessNode* p = new ProcessNode;
 	p->m_nId = nPid;
 	rest >> sState >> p->m_nParentId;
-	char buf[PATH_MAX];
-	ssize_t n = readlink((sDir + "/exe").c_str(), buf, sizeof(buf) - 1);
-	std::string sExe = n > 0 ? std::string(buf, n) : sStat.substr(nOpen + 1, nClose - nOpen - 1);
+	std::string sExe = processExe(nPid);
+	if (sExe.empty()) sExe = sStat.substr(nOpen + 1, nClose - nOpen - 1);
 	if (sExe.size() > 10 && sExe.compare(sExe.size() - 10, 10, " (deleted)") == 0) sExe.resize(sExe.size() - 10);
 	p->m_sExecutable = fromUtf8(sExe.substr(sExe.rfind('/') + 1));
 	return p;

@@ -9,7 +9,6 @@
 #include <fstream>
 #include <map>
 #include <memory>
-#include <sstream>
 
 enum { ACCESS_READ = 1, ACCESS_WRITE = 2 };
 
@@ -180,23 +179,18 @@ EXPORT ValueStore* GARVENEX_OpenEmptyXmlValueStore()
 EXPORT ValueStore* GARVENEX_OpenValueStore(const char16_t* sUri, int access)
 {
 	clearError();
-	std::string sPath = uriToPath(U(sUri));
-	if (sPath.empty()) {
-		setError("FileError", U(sUri) + u": not a file URI");
-		return nullptr;
-	}
-	std::ifstream in(sPath, std::ios::binary);
-	if (!in && !(access & ACCESS_WRITE)) {
+	std::string sPath, sXml;
+	if (!pathOf(U(sUri), sPath)) return nullptr;
+	bool bRead = readFile(sPath, sXml);
+	if (!bRead && !(access & ACCESS_WRITE)) {
 		setErrno(sPath);
 		return nullptr;
 	}
 	VsDocument* pDocument = new VsDocument();
 	pDocument->sPath = sPath;
-	std::stringstream ss;
-	ss << in.rdbuf();
-	bool bOk = in ? ss.str().empty() || parse(ss.str(), pDocument->root) : save(pDocument);
+	bool bOk = bRead ? sXml.empty() || parse(sXml, pDocument->root) : save(pDocument);
 	if (!bOk) {
-		if (in) setError("FileCorruptedError", fromUtf8(sPath + ": not a value store"));
+		if (bRead) setError("FileCorruptedError", fromUtf8(sPath + ": not a value store"));
 		else setErrno(sPath);
 		pDocument->release();
 		return nullptr;

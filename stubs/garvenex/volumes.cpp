@@ -89,9 +89,8 @@ static int64_t freeSpace(const std::string& sPath)
 EXPORT int64_t GARVENEX_FileSystemManagerGetAvailableSpaceInFolder(const char16_t* sUri)
 {
 	clearError();
-	std::string p = uriToPath(U(sUri));
-	if (p.empty()) { setError("FileError", U(sUri) + u" is not a file URI"); return -1; }
-	return freeSpace(p);
+	std::string p;
+	return pathOf(U(sUri), p) ? freeSpace(p) : -1;
 }
 
 // ---- volume listeners ----

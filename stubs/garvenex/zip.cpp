@@ -182,8 +182,8 @@ struct ZipFileSystem : IFileSystem
 EXPORT IFileSystem* GARVENEX_FileSystem_CreateZipFileSystem(const char16_t* sUri)
 {
 	clearError();
-	std::string path = uriToPath(U(sUri));
-	if (path.empty()) { setError("FileError", U(sUri) + u" is not a file URI"); return nullptr; }
+	std::string path;
+	if (!pathOf(U(sUri), path)) return nullptr;
 	ZipFileSystem* p = new ZipFileSystem();
 	if (p->open(path)) return p;
 	delete p;

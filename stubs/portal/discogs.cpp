@@ -38,7 +38,7 @@ struct Release
 static bool loadReleases(const std::string& sDir, std::vector<Release>& releases)
 {
 	std::string text, line;
-	if (!portalReadFile(sDir + "discogs/releases.txt", text)) {
+	if (!readFile(sDir + "discogs/releases.txt", text)) {
 		portalSetError(REQUEST_FAILED, fromUtf8("Discogs: no catalogue in " + sDir + "discogs/"));
 		return false;
 	}
@@ -140,8 +140,7 @@ EXPORT ImageManager* PORTAL_Discogs_ImageManager_create(const char16_t* sTempSub
 	std::string sName = toUtf8(U(sTempSubFolderName));
 	auto p = new ImageManager;
 	p->m_sFolder = tempDir() + "/" + (sName.empty() ? "discogs-images" : sName) + "/";
-	std::error_code ec;
-	fs::create_directories(p->m_sFolder, ec);
+	makeDirs(p->m_sFolder);
 	return p;
 }
 
@@ -156,7 +155,7 @@ static char16_t* localImage(ImageManager* p, const std::string& sSource, const s
 	std::string sTarget = p->m_sFolder + sName;
 	std::error_code ec;
 	if (!fs::exists(sTarget)) {
-		fs::create_directories(p->m_sFolder, ec);
+		makeDirs(p->m_sFolder);
 		if (!fs::copy_file(sSource, sTarget, ec)) {
 			portalSetError(REQUEST_FAILED, fromUtf8("Discogs: cannot get the image " + sSource + ": " + ec.message()));
 			return nullptr;

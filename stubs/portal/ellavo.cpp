@@ -1,6 +1,6 @@
 // Stands in for portal.dll's Ellavo client (a form post, "AshFormPost") and the Ellavo server: an upload sends the
-// file (ProgressUpload per chunk); the server keeps it for the life of the portal and answers an HTTP response,
-// status 200, whose body names the stored item and its size ("item: <n>\nname: <file name>\nsize: <bytes>\n").
+// file (ProgressUpload per chunk); the server counts the uploads of the portal and answers an HTTP response,
+// status 200, whose body names the item and its size ("item: <n>\nname: <file name>\nsize: <bytes>\n").
 #include "uploads.h"
 
 struct HttpResponse : IBase
@@ -11,7 +11,7 @@ struct HttpResponse : IBase
 
 struct EllavoPortal : Portal
 {
-	std::vector<std::pair<ustr, std::string>> m_items;     // file name and bytes, behind m_mutex
+	int m_nItems = 0;                               // behind m_mutex
 
 	EllavoPortal() : Portal(ELLAVO) {}
 };
@@ -26,11 +26,9 @@ EXPORT HttpResponse* PORTAL_AshFormPost_uploadItem(Portal* p, const char16_t* sU
 	if (!e || !uploadFile(e, U(sUri), bytes)) return nullptr;
 	HttpResponse* pResponse = new HttpResponse;
 	std::lock_guard<std::mutex> lock(e->m_mutex);
-	e->m_items.emplace_back(uriFilename(U(sUri)), std::string());
-	e->m_items.back().second.swap(bytes);
 	pResponse->m_nStatus = 200;
-	pResponse->m_sBody = u"item: " + fromUtf8(std::to_string(e->m_items.size())) + u"\nname: " + e->m_items.back().first
-		+ u"\nsize: " + fromUtf8(std::to_string(e->m_items.back().second.size())) + u"\n";
+	pResponse->m_sBody = u"item: " + fromUtf8(std::to_string(++e->m_nItems)) + u"\nname: " + uriFilename(U(sUri))
+		+ u"\nsize: " + fromUtf8(std::to_string(bytes.size())) + u"\n";
 	return pResponse;
 }
 

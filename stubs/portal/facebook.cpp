@@ -36,8 +36,7 @@ struct FacebookPortal : AlbumPortal
 		p->m_sLink = u"https://www.facebook.com/photo.php?fbid=" + photo.id;
 		p->m_sCaption = photo.file;
 		p->m_sDescription = u"A new photo in the album " + album.name;
-		ustr sExt = lower(extensionOf(photo.file));
-		p->m_sIcon = sExt.empty() ? u"icon:file" : u"icon:file?ext=" + uriEscape(sExt, "");
+		p->m_sIcon = fileIconUri(extensionOf(photo.file));
 		p->m_sType = u"photo";
 		p->m_nCreated = p->m_nUpdated = photo.time;
 		m_posts.push_back(p);
@@ -60,7 +59,7 @@ static ustr profileOr(const char16_t* sProfileId)
 EXPORT Item* PORTAL_Facebook_CreateAlbum(Portal* p, const char16_t* sName, const char16_t* sProfileId)
 {
 	FacebookPortal* f = facebook(p);
-	return f ? f->createAlbum(U(sName), u"", profileOr(sProfileId)) : nullptr;
+	return f ? f->createAlbum(U(sName), profileOr(sProfileId)) : nullptr;
 }
 
 EXPORT ObjectEnum* PORTAL_Facebook_GetAlbumList(Portal* p, const char16_t* sProfileId)

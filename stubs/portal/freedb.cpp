@@ -89,7 +89,7 @@ static bool serverQuery(const std::string& sDir, const std::string& sID, std::st
 	std::sort(genres.begin(), genres.end());
 	for (auto& sGenre : genres) {
 		std::string text;
-		if (!portalReadFile(sRoot + sGenre + "/" + sID, text)) continue;
+		if (!readFile(sRoot + sGenre + "/" + sID, text)) continue;
 		auto keys = parseXmcd(text);
 		answer += sGenre + "\t" + sID + "\t" + keys["DYEAR"] + "\t" + keys["DTITLE"] + "\n";
 	}
@@ -99,7 +99,7 @@ static bool serverQuery(const std::string& sDir, const std::string& sID, std::st
 // The server's answer to a read: the disc's xmcd file.
 static bool serverRead(const std::string& sDir, const std::string& sGenre, const std::string& sID, std::string& answer)
 {
-	if (validName(sGenre) && validName(sID) && portalReadFile(sDir + "freedb/" + sGenre + "/" + sID, answer)) return true;
+	if (validName(sGenre) && validName(sID) && readFile(sDir + "freedb/" + sGenre + "/" + sID, answer)) return true;
 	portalSetError(REQUEST_FAILED, fromUtf8("FreeDB: no disc " + sID + " in " + sGenre));
 	return false;
 }

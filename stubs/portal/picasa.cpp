@@ -1,5 +1,5 @@
-// Stands in for portal.dll's Picasa client and the Picasa Web Albums server: albums with a title and description,
-// photo uploads (into the album given, else into "Drop Box"), named by their title, else by the file's name.
+// Stands in for portal.dll's Picasa client and the Picasa Web Albums server: albums with a title (their description
+// is not kept), photo uploads (into the album given, else into "Drop Box"), named by their title, else by the file's name.
 // Albums and photos: uploads.cpp.
 #include "uploads.h"
 
@@ -19,7 +19,7 @@ static PicasaPortal* picasa(Portal* p)
 EXPORT Item* PORTAL_Picasa_CreateAlbum(Portal* p, const char16_t* sTitle, const char16_t* sDescription)
 {
 	PicasaPortal* pp = picasa(p);
-	return pp ? pp->createAlbum(U(sTitle), U(sDescription), u"me") : nullptr;
+	return pp ? pp->createAlbum(U(sTitle), u"me") : nullptr;
 }
 
 EXPORT ObjectEnum* PORTAL_Picasa_GetAlbumList(Portal* p)

@@ -6,8 +6,6 @@
 #include <chrono>
 #include <dirent.h>
 #include <dlfcn.h>
-#include <fstream>
-#include <sstream>
 #include <sys/stat.h>
 
 static const char* const NAMES[PORTAL_KINDS] = { "FreeDB", "Discogs", "Facebook", "Picasa", "Ellavo", "Youtube", "Dailymotion" };
@@ -38,17 +36,6 @@ EXPORT char16_t* PORTAL_GetLastErrorMessage() { return t_error ? dupW(t_sErrorMe
 EXPORT char16_t* PORTAL_GetLastErrorType() { return t_error ? dupW8(ERRORS[t_error]) : nullptr; }
 
 // ---- files ----
-
-bool portalReadFile(const std::string& sPath, std::string& bytes)
-{
-	struct stat st;
-	std::ifstream in(sPath, std::ios::binary);
-	if (stat(sPath.c_str(), &st) != 0 || !S_ISREG(st.st_mode) || !in) return false;
-	std::ostringstream out;
-	out << in.rdbuf();
-	bytes = out.str();
-	return true;
-}
 
 std::string defaultDataDir()
 {

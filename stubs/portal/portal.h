@@ -72,4 +72,3 @@ std::function<Portal*()>& portalFactory(PortalKind kind);
 
 // The folder `portal-data/` beside libportal.so (ending in '/').
 std::string defaultDataDir();
-bool portalReadFile(const std::string& sPath, std::string& bytes);

@@ -16,7 +16,7 @@ bool checkLogin(Portal* p)
 bool uploadFile(Portal* p, const ustr& sUri, std::string& bytes)
 {
 	if (!checkLogin(p)) return false;
-	if (!portalReadFile(uriToPath(sUri), bytes)) {
+	if (!readFile(uriToPath(sUri), bytes)) {
 		portalSetError(REQUEST_FAILED, p->name() + u": no file " + sUri);
 		return false;
 	}
@@ -52,21 +52,20 @@ AlbumRecord* AlbumPortal::findAlbum(const ustr& sId)
 	return nullptr;
 }
 
-AlbumRecord& AlbumPortal::addAlbum(const ustr& sName, const ustr& sDescription, const ustr& sProfile)
+AlbumRecord& AlbumPortal::addAlbum(const ustr& sName, const ustr& sProfile)
 {
 	AlbumRecord a;
 	a.id = fromUtf8(std::to_string(++m_nLastId));
 	a.name = uniqueName(sName, u"", [&](const ustr& s) {
 		return std::any_of(m_albums.begin(), m_albums.end(), [&](const AlbumRecord& b) { return b.profile == sProfile && b.name == s; });
 	});
-	a.description = sDescription;
 	a.profile = sProfile;
 	a.created = a.modified = garvenexNow();
 	m_albums.push_back(a);
 	return m_albums.back();
 }
 
-Item* AlbumPortal::createAlbum(const ustr& sName, const ustr& sDescription, const ustr& sProfile)
+Item* AlbumPortal::createAlbum(const ustr& sName, const ustr& sProfile)
 {
 	if (!checkLogin(this)) return nullptr;
 	if (sName.empty()) {
@@ -74,7 +73,7 @@ Item* AlbumPortal::createAlbum(const ustr& sName, const ustr& sDescription, cons
 		return nullptr;
 	}
 	std::lock_guard<std::mutex> lock(m_mutex);
-	AlbumRecord& a = addAlbum(sName, sDescription, sProfile);
+	AlbumRecord& a = addAlbum(sName, sProfile);
 	return newItem(a.id, a.name, a.created, a.modified);
 }
 
@@ -101,7 +100,7 @@ Item* AlbumPortal::uploadPhoto(const ustr& sUri, const ustr& sName, const ustr& 
 	std::string bytes;
 	if (!uploadFile(this, sUri, bytes)) return nullptr;
 	std::lock_guard<std::mutex> lock(m_mutex);
-	if (sAlbumId.empty() && !findAlbum(m_sDefaultAlbumId)) m_sDefaultAlbumId = addAlbum(m_sDefaultAlbum, u"", u"me").id;
+	if (sAlbumId.empty() && !findAlbum(m_sDefaultAlbumId)) m_sDefaultAlbumId = addAlbum(m_sDefaultAlbum, u"me").id;
 	AlbumRecord* pAlbum = findAlbum(sAlbumId.empty() ? m_sDefaultAlbumId : sAlbumId);
 	PhotoRecord photo;
 	photo.id = fromUtf8(std::to_string(++m_nLastId));

@@ -28,7 +28,7 @@ struct PhotoRecord
 
 struct AlbumRecord
 {
-	ustr id, name, description, profile;
+	ustr id, name, profile;
 	int64_t created = 0, modified = 0;
 };
 
@@ -42,7 +42,7 @@ struct AlbumPortal : Portal
 	int m_nLastId = 0;
 
 	AlbumPortal(PortalKind kind, const ustr& sScheme, const ustr& sDefaultAlbum) : Portal(kind), m_sScheme(sScheme), m_sDefaultAlbum(sDefaultAlbum) {}
-	Item* createAlbum(const ustr& sName, const ustr& sDescription, const ustr& sProfile);
+	Item* createAlbum(const ustr& sName, const ustr& sProfile);
 	ObjectEnum* albumList(const ustr& sProfile);   // the profile's albums in the order made, as Items
 	// sName empty: the file's name.
 	Item* uploadPhoto(const ustr& sUri, const ustr& sName, const ustr& sDescription, const ustr& sAlbumId);
@@ -54,5 +54,5 @@ struct AlbumPortal : Portal
 	virtual void uploaded(const AlbumRecord&, const PhotoRecord&) {}
 
 	AlbumRecord* findAlbum(const ustr& sId);
-	AlbumRecord& addAlbum(const ustr& sName, const ustr& sDescription, const ustr& sProfile);
+	AlbumRecord& addAlbum(const ustr& sName, const ustr& sProfile);
 };
