@@ -160,7 +160,7 @@ namespace Interop.Tests
 			public void WaitFor(string sEvent)
 			{
 				for (int i = 0; i < 500 && !Has(sEvent); i++) Thread.Sleep(10);
-				Assert.True(Has(sEvent), sEvent + " not in: " + string.Join(", ", Events));
+				lock (Events) Assert.True(Events.Contains(sEvent), sEvent + " not in: " + string.Join(", ", Events));
 			}
 
 			public bool Has(string sEvent) { lock (Events) return Events.Contains(sEvent); }
@@ -212,7 +212,7 @@ namespace Interop.Tests
 					Assert.True(watcher.Clear());
 					temp.File("y.txt");
 					Thread.Sleep(300);
-					Assert.DoesNotContain(recorder.Events, e => e.Contains("y.txt"));
+					lock (recorder.Events) Assert.DoesNotContain(recorder.Events, e => e.Contains("y.txt"));
 				}
 				Assert.False(new FileWatcher(new Uri(Pathes.NativePathToUri(temp.Path) + "missing/"), false).IsValid());
 			}
