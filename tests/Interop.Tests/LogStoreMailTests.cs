@@ -22,6 +22,8 @@ namespace Interop.Tests
 				string sPath = Path.Combine(dir.Path, "app.log");
 				var log = OpenLog(sPath);
 				Assert.True(File.Exists(sPath + ".lock"));
+				using (new Log(log.Instance) { OwnsInstance = false }) { }    // a wrapper that does not own the log leaves it open
+				Assert.True(File.Exists(sPath + ".lock"));
 				var time = new DateTime(2020, 1, 2, 3, 4, 5, 678, DateTimeKind.Utc);
 				long garvenexTime = (long)(time - new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
 				log.Log_(1, "main", "given time", garvenexTime);

@@ -53,7 +53,7 @@ namespace Garvenex
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		protected void DisposeInstance()
 		{
-			if (instance != IntPtr.Zero) {
+			if (OwnsInstance && instance != IntPtr.Zero) {
 				GARVENEX_IBase_Release(instance);
 			}
 
