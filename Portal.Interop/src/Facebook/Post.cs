@@ -4,19 +4,6 @@ using Portal.Classes;
 
 namespace Portal.Facebook
 {
-    public class Album : global::Portal.Album
-    {
-        public Album(global::Portal.Album album) : base(album.Instance) 
-        {
-            OwnsInstance = false;    
-        }
-
-        public Album(IntPtr _instance) : base(_instance) {}
-    }
-}
-
-namespace Portal.Facebook
-{
     public class Post : global::Portal.Post
     {
         #region P/Invoke
