@@ -8,43 +8,43 @@ namespace Garvenex
     {
 		[DllImport("garvenex.dll", CallingConvention =
 						CallingConvention.StdCall, ExactSpelling = true)]
-		protected extern static int GARVENEX_FileObjectGetType(IntPtr pEnum);
+		protected extern static int GARVENEX_FileObjectGetType(IntPtr pFileObject);
 
 		[DllImport("garvenex.dll", CallingConvention = CallingConvention.StdCall,
 						ExactSpelling = true)]
-		protected extern static bool GARVENEX_FileObjectIsFile(IntPtr pEnum);
+		protected extern static bool GARVENEX_FileObjectIsFile(IntPtr pFileObject);
 
 		[DllImport("garvenex.dll", CallingConvention =
 						CallingConvention.StdCall, ExactSpelling = true)]
-		protected extern static bool GARVENEX_FileObjectIsFolder(IntPtr pEnum);
+		protected extern static bool GARVENEX_FileObjectIsFolder(IntPtr pFileObject);
 
 		[DllImport("garvenex.dll", CallingConvention =
 						CallingConvention.StdCall, ExactSpelling = true)]
-		protected extern static bool GARVENEX_FileObjectMightContainFolders(IntPtr pEnum);
+		protected extern static bool GARVENEX_FileObjectMightContainFolders(IntPtr pFileObject);
 
 		[DllImport("garvenex.dll", CallingConvention = CallingConvention.StdCall,
 						ExactSpelling = true)]
-		protected extern static bool GARVENEX_FileObjectMightContainNonVirtualItems(IntPtr pEnum);
+		protected extern static bool GARVENEX_FileObjectMightContainNonVirtualItems(IntPtr pFileObject);
 
 		[DllImport("garvenex.dll", CallingConvention =
 						CallingConvention.StdCall, ExactSpelling = true)]
-		protected extern static IntPtr GARVENEX_FileObjectGetName(IntPtr pEnum);
+		protected extern static IntPtr GARVENEX_FileObjectGetName(IntPtr pFileObject);
 
 		[DllImport("garvenex.dll", CallingConvention =
 						CallingConvention.StdCall, ExactSpelling = true)]
-		protected extern static Int64 GARVENEX_FileObjectGetModifiedTimeMicros(IntPtr pEnum);
+		protected extern static Int64 GARVENEX_FileObjectGetModifiedTimeMicros(IntPtr pFileObject);
 
 		[DllImport("garvenex.dll", CallingConvention =
 						CallingConvention.StdCall, ExactSpelling = true)]
-		protected extern static Int64 GARVENEX_FileObjectGetCreatedTimeMicros(IntPtr pEnum);
+		protected extern static Int64 GARVENEX_FileObjectGetCreatedTimeMicros(IntPtr pFileObject);
 
         [DllImport("garvenex.dll", CallingConvention =
                         CallingConvention.StdCall, ExactSpelling = true)]
-        protected extern static IntPtr GARVENEX_FileObjectGetURI(IntPtr pEnum);
+        protected extern static IntPtr GARVENEX_FileObjectGetURI(IntPtr pFileObject);
 
         [DllImport("garvenex.dll", CallingConvention =
                         CallingConvention.StdCall, ExactSpelling = true)]
-        protected extern static IntPtr GARVENEX_FileObjectGetIconURI(IntPtr pEnum, int bOpen);
+        protected extern static IntPtr GARVENEX_FileObjectGetIconURI(IntPtr pFileObject, int bOpen);
 
         public FileObject(IntPtr _Instance) : base(_Instance)
         {

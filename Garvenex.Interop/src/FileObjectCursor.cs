@@ -8,15 +8,15 @@ namespace Garvenex
     {
 		[DllImport("garvenex.dll", CallingConvention =
 						CallingConvention.StdCall, ExactSpelling = true)]
-		protected extern static bool GARVENEX_FileObjectCursorNext(IntPtr pEnum);
+		protected extern static bool GARVENEX_FileObjectCursorNext(IntPtr pCursor);
 
 		[DllImport("garvenex.dll", CallingConvention =
 						CallingConvention.StdCall, ExactSpelling = true)]
-		protected extern static IntPtr GARVENEX_CreateSubFolderCursor(IntPtr pEnum);
+		protected extern static IntPtr GARVENEX_CreateSubFolderCursor(IntPtr pCursor);
 
 		[DllImport("garvenex.dll", CallingConvention =
 						CallingConvention.StdCall, ExactSpelling = true)]
-		protected extern static int GARVENEX_FileObjectCursorGetAttributes(IntPtr pEnum);
+		protected extern static int GARVENEX_FileObjectCursorGetAttributes(IntPtr pCursor);
 
 		public FileObjectCursor(IntPtr _Instance) : base(_Instance)
         {
@@ -29,9 +29,9 @@ namespace Garvenex
 
 		public FileObjectCursor CreateSubFolderCursor()
 		{
-			IntPtr pEnum = GARVENEX_CreateSubFolderCursor(instance);
-			if (pEnum == IntPtr.Zero) return null;
-			return new FileObjectCursor(pEnum);
+			IntPtr pCursor = GARVENEX_CreateSubFolderCursor(instance);
+			if (pCursor == IntPtr.Zero) return null;
+			return new FileObjectCursor(pCursor);
 		}
 
 		public int GetAttributes()

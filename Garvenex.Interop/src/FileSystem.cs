@@ -64,8 +64,8 @@ namespace Garvenex
         public FileObject CreateFileObject(Uri uri)
         {
             if (uri == null) return null;
-            IntPtr pFileEnum = GARVENEX_FileSystemCreateFileObject(instance, uri.ToString());
-            return new FileObject(pFileEnum);
+            IntPtr pFileObject = GARVENEX_FileSystemCreateFileObject(instance, uri.ToString());
+            return new FileObject(pFileObject);
         }
 
 		public void CopyFile(Uri srcUri, Uri dstUri)

@@ -42,10 +42,10 @@ namespace Garvenex
         /// <summary>
         /// Simple wrapper to retrieve unsigned long long 
         /// </summary>
-        /// <param name="pEnum"></param>
+        /// <param name="instance"></param>
         /// <returns></returns>
         [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
-        unsafe protected static extern Int64 GARVENEX_FileSystemVolumeGetFreeSpace(IntPtr pEnum);
+        unsafe protected static extern Int64 GARVENEX_FileSystemVolumeGetFreeSpace(IntPtr instance);
 
         /// <summary>
         /// Simple wrapper to retrieve std::wstring from Garvenex system

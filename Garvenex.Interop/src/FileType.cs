@@ -16,34 +16,34 @@ namespace Garvenex
         /// <summary>
         /// Wrapper for the IGarvenexFileType::getIconURI method
         /// </summary>
-        /// <param name="pEnum"></param>
+        /// <param name="pFileType"></param>
         /// <returns></returns>
         [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
-        unsafe protected static extern IntPtr GARVENEX_FileTypeGetIconURI( IntPtr pEnum );
+        unsafe protected static extern IntPtr GARVENEX_FileTypeGetIconURI( IntPtr pFileType );
 
         /// <summary>
         /// Wrapper for the IGarvenexFileType::getDisplayName method
         /// </summary>
-        /// <param name="pEnum"></param>
+        /// <param name="pFileType"></param>
         /// <returns></returns>
         [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
-        unsafe protected static extern IntPtr GARVENEX_FileTypeGetDisplayName(IntPtr pEnum);
+        unsafe protected static extern IntPtr GARVENEX_FileTypeGetDisplayName(IntPtr pFileType);
 
         /// <summary>
         /// Wrapper for the IGarvenexFileType::getAssociatedApplicationName method
         /// </summary>
-        /// <param name="pEnum"></param>
+        /// <param name="pFileType"></param>
         /// <returns></returns>
         [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
-        unsafe protected static extern IntPtr GARVENEX_FileTypeGetAssociatedApplicationName(IntPtr pEnum);
+        unsafe protected static extern IntPtr GARVENEX_FileTypeGetAssociatedApplicationName(IntPtr pFileType);
 
         /// <summary>
         /// Wrapper for the IGarvenexFileType::getAssociatedApplicationURI method
         /// </summary>
-        /// <param name="pEnum"></param>
+        /// <param name="pFileType"></param>
         /// <returns></returns>
         [global::System.Runtime.InteropServices.DllImport("garvenex.dll", ExactSpelling = true, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.StdCall)]
-        unsafe protected static extern IntPtr GARVENEX_FileTypeGetAssociatedApplicationURI(IntPtr pEnum);
+        unsafe protected static extern IntPtr GARVENEX_FileTypeGetAssociatedApplicationURI(IntPtr pFileType);
         
 
         #endregion

@@ -21,7 +21,7 @@ namespace Garvenex
         protected static extern Int32 GARVENEX_ImageObject_GetStride(IntPtr pImageObject);
 
         [DllImport("garvenex.dll", ExactSpelling = true)]
-        static extern IntPtr GARVENEX_ImageObject_LoadIcon([MarshalAs(UnmanagedType.LPWStr)] string sUri, Int32 nWidht, Int32 nHeight);
+        static extern IntPtr GARVENEX_ImageObject_LoadIcon([MarshalAs(UnmanagedType.LPWStr)] string sUri, Int32 nWidth, Int32 nHeight);
 
         public GarvenexImageObject(IntPtr _Instance) : base(_Instance) { }
 

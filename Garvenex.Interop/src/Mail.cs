@@ -18,7 +18,7 @@ namespace Garvenex
         [DllImport("garvenex.dll", CallingConvention = CallingConvention.StdCall)]
         protected static extern int GARVENEX_IMAIL_setNote(
             IntPtr instance,
-            [MarshalAs(UnmanagedType.LPWStr)] string sSubject);
+            [MarshalAs(UnmanagedType.LPWStr)] string sNote);
 
         [DllImport("garvenex.dll", CallingConvention = CallingConvention.StdCall)]
         protected static extern int GARVENEX_IMAIL_addAttachmentFile(

@@ -1,6 +1,6 @@
 namespace garvenex
 {
-    static class Codeman
+    static class Version
 	{
 		public static string ProductNumber = "0";
 		public static string ObjectName = "Garvenex.Interop";

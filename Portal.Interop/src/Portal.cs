@@ -6,7 +6,7 @@ namespace Portal
 {
 	public class Portal : BaseObject
 	{
-		private IntPtr thisComFunctionPointer;
+		private IntPtr thisComPointer;
 
 		#region Private Data
 
@@ -42,14 +42,14 @@ namespace Portal
 
 		public Portal(IntPtr _Instance) : base(_Instance)
 		{
-			thisComFunctionPointer = Marshal.GetIUnknownForObject(this);
-			PORTAL_PortalSetCallback(_Instance, m_PORTAL_Callback, thisComFunctionPointer);
+			thisComPointer = Marshal.GetIUnknownForObject(this);
+			PORTAL_PortalSetCallback(_Instance, m_PORTAL_Callback, thisComPointer);
 		}
 
 		public override void Dispose()
 		{
 			PORTAL_PortalSetCallback(this.Instance, null, System.IntPtr.Zero);
-			if (!Environment.HasShutdownStarted) Marshal.Release(thisComFunctionPointer);   // Mono has freed the CCW by then
+			if (!Environment.HasShutdownStarted) Marshal.Release(thisComPointer);   // Mono has freed the CCW by then
 			base.Dispose();
 		}
 

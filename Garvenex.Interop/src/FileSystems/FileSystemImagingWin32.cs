@@ -77,8 +77,8 @@ namespace Garvenex.FileSystems
         {
             if (uri == null) return null;
 
-            IntPtr handle = GARVENEX_FileSystemImagingWin32convertToSystemURI(uri.ToString(), bReturnOriginalUriOnError ? 1 : 0);
-            if (handle == IntPtr.Zero)
+            IntPtr pUri = GARVENEX_FileSystemImagingWin32convertToSystemURI(uri.ToString(), bReturnOriginalUriOnError ? 1 : 0);
+            if (pUri == IntPtr.Zero)
             {
                 if (bReturnOriginalUriOnError)
                 {
@@ -87,7 +87,7 @@ namespace Garvenex.FileSystems
                 return null;
             }
 
-            string sReturnValue = Utils.getStringFromIntPtr(handle);
+            string sReturnValue = Utils.getStringFromIntPtr(pUri);
             if (sReturnValue == null)
             {
                 if (bReturnOriginalUriOnError)
@@ -111,8 +111,8 @@ namespace Garvenex.FileSystems
         {
             if (uri == null) return null;
 
-            IntPtr handle = GARVENEX_FileSystemImagingWin32convertToHumanReadableURI(uri.ToString(), bReturnOriginalUriOnError ? 1 : 0);
-            if (handle == IntPtr.Zero)
+            IntPtr pUri = GARVENEX_FileSystemImagingWin32convertToHumanReadableURI(uri.ToString(), bReturnOriginalUriOnError ? 1 : 0);
+            if (pUri == IntPtr.Zero)
             {
                 if (bReturnOriginalUriOnError)
                 {
@@ -121,7 +121,7 @@ namespace Garvenex.FileSystems
                 return null;
             }
 
-            string sReturnValue = Utils.getStringFromIntPtr(handle);
+            string sReturnValue = Utils.getStringFromIntPtr(pUri);
             if (sReturnValue == null)
             {
                 if (bReturnOriginalUriOnError)

@@ -14,7 +14,7 @@ namespace Portal.FreeDB
         #region public methods
 
         [DllImport(GlobalDefines.DllName, EntryPoint = "PORTAL_FreeDB_Query_addTrack")]
-        protected static extern Int32 PORTAL_FreeDB_Query_AddTrack(IntPtr instance, Int64 StartBlock, Int64 LengthBlocks, Int64 Pregab);
+        protected static extern Int32 PORTAL_FreeDB_Query_AddTrack(IntPtr instance, Int64 StartBlock, Int64 LengthBlocks, Int64 Pregap);
 
         public void AddTrack(Int64 StartBlock, Int64 LengthBlocks, Int64 Pregap)
         {
