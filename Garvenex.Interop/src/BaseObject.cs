@@ -26,7 +26,7 @@ namespace Garvenex
 			bool bSecondIsBaseObject = baseObjectType.IsInstanceOfType(second);
 
 			if (bFirstIsBaseObject && bSecondIsBaseObject) {
-				return (IntPtr)first.Instance == second.Instance;
+				return first.Instance == second.Instance;
 			}
 			else if (bFirstIsBaseObject) {
 				return first.Instance == IntPtr.Zero;

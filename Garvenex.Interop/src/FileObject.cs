@@ -93,13 +93,13 @@ namespace Garvenex
         public Uri GetURI()
         {
             string sUri = Utils.getStringFromIntPtr(GARVENEX_FileObjectGetURI(instance));
-            return sUri == null ? (Uri)null : new Uri(sUri);
+            return sUri == null ? null : new Uri(sUri);
         }
 
         public Uri GetIconURI(bool bOpen)
         {
             string sUri = Utils.getStringFromIntPtr(GARVENEX_FileObjectGetIconURI(Instance, bOpen ? 1 : 0));
-            return sUri == null ? (Uri)null : new Uri(sUri);
+            return sUri == null ? null : new Uri(sUri);
 		}
     }
 }

@@ -44,7 +44,7 @@ namespace Garvenex
 		public Uri GetNext(Enum myEnum)
 		{
 			string sUri = Utils.getStringFromIntPtr(GARVENEX_FileSystemRootURIGetNext(instance, myEnum.Instance));
-			return sUri == null ? (Uri)null : new Uri(sUri);
+			return sUri == null ? null : new Uri(sUri);
 		}
 
 		public FileObjectCursor CreateFolderContentsCursor(Uri uri)

@@ -496,8 +496,6 @@ namespace Garvenex
 
                 return true;
             }
-            dataHolder = null;
-
             return false;
         }
 

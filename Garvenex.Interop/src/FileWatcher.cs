@@ -154,8 +154,6 @@ namespace Garvenex
                 m_aWatcherListenerMap.Add(listener, dataHolder );
                 return true;
             }
-            dataHolder = null;
-            
             return false;
         }
 

@@ -33,10 +33,7 @@ namespace Garvenex
 
         public string GetOSDescription()
         {
-            IntPtr ptr = GARVENEX_ISYSTEM_GetOSDescription(this.instance);
-            string handle = Marshal.PtrToStringUni(ptr);
-            
-            return handle;
+            return Marshal.PtrToStringUni(GARVENEX_ISYSTEM_GetOSDescription(this.instance));
         }
 
         public int GetProcessorCount()

@@ -174,9 +174,7 @@ namespace Garvenex
                 return null;
             }
 
-            sFilename = sFilename.Substring(0, nLength);
-
-            return sFilename;
+            return sFilename.Substring(0, nLength);
         }
 
         public static bool HasFileExtension(Uri uri)

@@ -169,7 +169,6 @@ namespace Garvenex
         #region Properties
         public override string ToString()
 		{
-			var _ = Instance;
 			if (Instance == IntPtr.Zero)
 				return "";
 			return Garvenex.String.getString(GARVENEX_IURI_toString(Instance));
@@ -327,7 +326,7 @@ namespace Garvenex
 				return false;
 			if (!(obj is Uri))
 				return false;
-			return ((Uri)obj).ToString().Equals(ToString());
+			return obj.ToString().Equals(ToString());
 		}
 
 		public override int GetHashCode()
@@ -339,7 +338,6 @@ namespace Garvenex
         {
 			get
 			{
-				var _ = Instance;
 				if (Instance == IntPtr.Zero)
 					return true;
 				return GARVENEX_IURI_isEmpty(Instance) != 0;
@@ -395,9 +393,7 @@ namespace Garvenex
 					return null;
 				else
 				{
-					TypedEnum<string>.GetNextHandler getNextHandler = new TypedEnum<string>.GetNextHandler(GetNextQueryName);
-
-					return new TypedEnum<string>(pEnumInstance, getNextHandler);
+					return new TypedEnum<string>(pEnumInstance, GetNextQueryName);
 				}
 			}
         }

@@ -141,7 +141,7 @@ namespace Garvenex
 
 		public bool LoadBool(string sName, bool bDefault)
         {
-			return (GARVENEX_ValueStoreLoadBool(Instance, sName, bDefault) == 1 ? true : false);
+			return GARVENEX_ValueStoreLoadBool(Instance, sName, bDefault) == 1;
         }
 
 		public TypedEnum<string> GetValueNameEnum()
@@ -149,8 +149,7 @@ namespace Garvenex
 			IntPtr pValueMapEnumInstance = GARVENEX_ValueStoreGetValueNameEnum(Instance);
 			if (pValueMapEnumInstance == IntPtr.Zero)
 				return null;
-			TypedEnum<string>.GetNextHandler getNextHandler = new TypedEnum<string>.GetNextHandler(GetNextValueStoreName);
-			return new TypedEnum<string>(pValueMapEnumInstance, getNextHandler);
+			return new TypedEnum<string>(pValueMapEnumInstance, GetNextValueStoreName);
 		}
 
 		private static string GetNextValueStoreName(IntPtr enumInstance)

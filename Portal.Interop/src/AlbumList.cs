@@ -43,7 +43,7 @@ namespace Portal
         #region Enumerator
         public IEnumerator GetEnumerator()
         {
-            return (IEnumerator)new AlbumEnumerator(this);
+            return new AlbumEnumerator(this);
         }
         #endregion
 

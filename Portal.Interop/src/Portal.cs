@@ -116,7 +116,7 @@ namespace Portal
 
 		public void ClearCache()
 		{
-			int result = PORTAL_PortalClearCache(instance);
+			PORTAL_PortalClearCache(instance);
 		}
 
 		public bool SetParam(Types.Param name, string value)

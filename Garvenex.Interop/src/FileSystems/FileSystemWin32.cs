@@ -23,7 +23,7 @@ namespace Garvenex.FileSystems
 
 		public Uri ToFileUri( Uri uri )
 		{
-			if( (BaseObject)uri == (BaseObject)null )
+			if( uri == null )
 			{
 				return null;
 			}

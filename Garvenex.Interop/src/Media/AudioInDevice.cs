@@ -116,7 +116,7 @@ namespace Garvenex.Media
             get
             {
                 int state = GARVENEX_MEDIA_AudioInDevice_GetState(instance);
-                if (state == -1)
+                if (state == (int)AudioDeviceState.UNKNOWN)
                     return AudioDeviceState.UNKNOWN;
                 else
                     return (AudioDeviceState)state;
@@ -153,7 +153,7 @@ namespace Garvenex.Media
             get
             {
                 int media = GARVENEX_MEDIA_AudioInDevice_GetMediaAPI(instance);
-                if (media == -1)
+                if (media == (int)MediaAPI.UNKNOWN)
                     return MediaAPI.UNKNOWN;
                 else
                     return (MediaAPI)media;

@@ -30,9 +30,7 @@ namespace Garvenex.Media
         {
             get
             {
-                String s = new String(GARVENEX_MEDIA_AudioInDeviceMixer_GetName(instance));
-
-                return s.ToString();
+                return new String(GARVENEX_MEDIA_AudioInDeviceMixer_GetName(instance)).ToString();
             }
         }
 

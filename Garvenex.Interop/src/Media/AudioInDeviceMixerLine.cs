@@ -25,9 +25,7 @@ namespace Garvenex.Media
         {
             get
             {
-                String s = new String(GARVENEX_MEDIA_AudioInDeviceMixerLine_GetName(instance));
-
-                return s.ToString();
+                return new String(GARVENEX_MEDIA_AudioInDeviceMixerLine_GetName(instance)).ToString();
             }
         }
 
@@ -51,10 +49,7 @@ namespace Garvenex.Media
             }
             set
             {
-                int nMute = 0;
-                if (value) nMute = 0;
-                else nMute = 1;
-                GARVENEX_MEDIA_AudioInDeviceMixerLine_SetMuted(instance, nMute);
+                GARVENEX_MEDIA_AudioInDeviceMixerLine_SetMuted(instance, value ? 0 : 1);
             }
         }
     }

@@ -128,7 +128,6 @@ namespace Garvenex.Media
                 m_aAudioSystemListenerMap.Add(listener, data);
                 return true;
             }
-            data = null;
             return false;
         }
 

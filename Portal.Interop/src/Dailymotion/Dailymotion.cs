@@ -26,8 +26,7 @@ namespace Portal.Dailymotion
 
 		public bool uploadVideo(Garvenex.Uri fileURI, string sMessage, string sDescription)
 		{
-			bool result = PORTAL_Dailymotion_uploadVideo( Instance, fileURI.ToString(), sMessage, sDescription ) == Types.PORTAL_TRUE;
-			return result;
+			return PORTAL_Dailymotion_uploadVideo( Instance, fileURI.ToString(), sMessage, sDescription ) == Types.PORTAL_TRUE;
 		}
 		#endregion
     }

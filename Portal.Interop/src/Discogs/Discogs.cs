@@ -132,8 +132,7 @@ namespace Portal.Discogs
 				IntPtr nativeString = PORTAL_Discogs_SearchResultItem_getImageUrl(instance);
 				if (nativeString == System.IntPtr.Zero)
 					return null;
-				string s = Utils.getStringFromIntPtr(nativeString);
-				return s;
+				return Utils.getStringFromIntPtr(nativeString);
 			}
 		}
 
@@ -145,8 +144,7 @@ namespace Portal.Discogs
 				if ( uriString == null || uriString.Length < 1 )
 					return null;
 
-				Garvenex.Uri uri = new Garvenex.Uri(uriString);
-				return uri;
+				return new Garvenex.Uri(uriString);
 			}
 		}
 		#endregion

@@ -22,7 +22,7 @@ namespace Portal.Youtube
             IntPtr[] tags = new IntPtr[aTags.Count];
             for (int i = 0; i < aTags.Count; i++)
             {
-                tags[i] = (IntPtr)Marshal.StringToCoTaskMemUni(aTags[i]);
+                tags[i] = Marshal.StringToCoTaskMemUni(aTags[i]);
             }
 
 
