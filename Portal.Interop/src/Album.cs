@@ -16,7 +16,6 @@ namespace Portal
         #endregion
 
         #region P/Invoke
-        #if UNICODE
         [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
         protected static extern IntPtr PORTAL_AlbumGetId(IntPtr instance);
         [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
@@ -25,16 +24,6 @@ namespace Portal
         protected static extern long PORTAL_AlbumGetModifiedTime(IntPtr instance);
         [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
         protected static extern long PORTAL_AlbumGetCreatedTime(IntPtr instance);
-        #else
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern IntPtr PORTAL_AlbumGetId(IntPtr instance);
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern IntPtr PORTAL_AlbumGetName(IntPtr instance);
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern long PORTAL_AlbumGetModifiedTime(IntPtr instance);
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern long PORTAL_AlbumGetCreatedTime(IntPtr instance);
-        #endif
         #endregion
 
         #region Properties

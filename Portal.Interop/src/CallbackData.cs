@@ -24,7 +24,6 @@ namespace Portal
         #endregion
 
         #region P/Invoke
-		#if UNICODE
         [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
         protected static extern int PORTAL_CallbackDataGetType( IntPtr instance);
         [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
@@ -35,18 +34,6 @@ namespace Portal
         protected static extern long PORTAL_CallbackDataGetCurrentBytes(IntPtr instance);
         [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
         protected static extern long PORTAL_CallbackDataGetCurrentSpeed(IntPtr instance);
-		#else
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern int PORTAL_CallbackDataGetType( IntPtr instance);
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern IntPtr PORTAL_CallbackDataGetMessage( IntPtr instance);
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern long PORTAL_CallbackDataGetTotalBytes(IntPtr instance);
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern long PORTAL_CallbackDataGetCurrentBytes(IntPtr instance);
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern long PORTAL_CallbackDataGetCurrentSpeed(IntPtr instance);
-		#endif
 
         #endregion
 

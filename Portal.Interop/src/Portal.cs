@@ -54,7 +54,6 @@ namespace Portal
 		}
 
 		#region P/Invoke
-		#if UNICODE
 		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
 		private static extern IntPtr PORTAL_PortalGetName(IntPtr	instance);
 		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
@@ -71,24 +70,6 @@ namespace Portal
 		private static extern IntPtr PORTAL_PortalGetURI(IntPtr	instance);
 		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
 		private static extern int PORTAL_PortalSetCallback(IntPtr instance, Types.PORTAL_CallbackFunc callback, IntPtr pUserData);
-		#else
-		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-		private static extern IntPtr PORTAL_PortalGetName(IntPtr	instance);
-		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-		private static extern int PORTAL_PortalClearCache(IntPtr	instance);
-		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-		private static extern int PORTAL_PortalSetParam(IntPtr	instance, int nName, [MarshalAs(UnmanagedType.LPWStr)] string sValue);
-		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-		private static extern IntPtr PORTAL_PortalGetParam(IntPtr	instance, int nName, [MarshalAs(UnmanagedType.LPWStr)] string sValue);
-		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-		private static extern int PORTAL_PortalLogin(IntPtr	instance, IntPtr pParentWindow);
-		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-		private static extern IntPtr PORTAL_PortalCreateFileSystem(IntPtr instance);
-		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-		private static extern IntPtr PORTAL_PortalGetURI(IntPtr	instance);
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		private static extern int PORTAL_PortalSetCallback(IntPtr instance, Types.PORTAL_CallbackFunc callback, IntPtr pUserData);
-		#endif
 
 		#endregion
 

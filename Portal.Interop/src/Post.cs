@@ -12,7 +12,6 @@ namespace Portal
         #endregion
 
         #region P/Invoke
-        #if UNICODE
         [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
         protected static extern IntPtr PORTAL_Post_GetId(IntPtr instance);
         [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
@@ -21,16 +20,6 @@ namespace Portal
         protected static extern long PORTAL_Post_GetCreationTime(IntPtr instance);
         [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
         protected static extern long PORTAL_Post_GetUpdateTime(IntPtr instance);
-        #else
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern IntPtr PORTAL_Post_GetId(IntPtr instance);
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern IntPtr PORTAL_Post_GetMessage(IntPtr instance);
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern long PORTAL_Post_GetCreationTime(IntPtr instance);
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern long PORTAL_Post_GetUpdateTime(IntPtr instance);
-        #endif
         #endregion
 
         #region Properties

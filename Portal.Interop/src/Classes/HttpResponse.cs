@@ -11,17 +11,10 @@ namespace Portal.Classes
 		#endregion
 
 		#region P/Invoke
-		#if UNICODE
 		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
 		protected static extern IntPtr PORTAL_HttpResponse_getResponseAsString(IntPtr instance);
 		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
 		protected static extern int PORTAL_HttpResponse_getHttpStatusCode(IntPtr instance);
-		#else
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		protected static extern IntPtr PORTAL_HttpResponse_getResponseAsString(IntPtr instance);
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		protected static extern int PORTAL_HttpResponse_getHttpStatusCode(IntPtr instance);
-		#endif
 
 		#endregion
 

@@ -9,13 +9,8 @@ namespace Portal.Dailymotion
     {
 		#region P/Invoke
 
-		#if UNICODE
 		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
 		protected static extern int PORTAL_Dailymotion_uploadVideo(IntPtr instance, [MarshalAs(UnmanagedType.LPWStr)]string pFileUri, [MarshalAs(UnmanagedType.LPWStr)]string pMessage, [MarshalAs(UnmanagedType.LPWStr)]string pDescription);
-		#else
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		protected static extern int PORTAL_Dailymotion_uploadVideo(IntPtr instance, [MarshalAs(UnmanagedType.LPWStr)]string pFileUri, [MarshalAs(UnmanagedType.LPWStr)]string pMessage, [MarshalAs(UnmanagedType.LPWStr)]string pDescription);
-		#endif
 
         #endregion
 

@@ -14,7 +14,6 @@ namespace Portal.Discogs
 	
 		#region P/Invoke
 
-		#if UNICODE
 		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
 		protected static extern IntPtr PORTAL_Discogs_ImageManager_create([MarshalAs(UnmanagedType.LPWStr)] string sTempSubFolderName);
 		
@@ -29,22 +28,6 @@ namespace Portal.Discogs
 		
 		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
 		protected static extern int PORTAL_Discogs_ImageManager_clearCache(IntPtr instance);
-		#else
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		protected static extern IntPtr PORTAL_Discogs_ImageManager_create([MarshalAs(UnmanagedType.LPWStr)] string sTempSubFolderName);
-		
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		protected static extern IntPtr PORTAL_Discogs_ImageManager_getLocalTempFolderUri(IntPtr instance);
-		
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		protected static extern IntPtr PORTAL_Discogs_ImageManager_getImage( IntPtr instance, int nReleaseId, int nIndex );
-
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		protected static extern IntPtr PORTAL_Discogs_ImageManager_getImage1(IntPtr instance, [MarshalAs(UnmanagedType.LPWStr)] string sOnlineImageUri);
-		
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		protected static extern int PORTAL_Discogs_ImageManager_clearCache(IntPtr instance);
-		#endif
 
 		#endregion
 
@@ -105,17 +88,10 @@ namespace Portal.Discogs
 		#endregion
 
 		#region P/Invoke
-		#if UNICODE
 		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
 		protected static extern IntPtr PORTAL_Discogs_SearchResultItem_getTitle(IntPtr instance);
 		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
 		protected static extern IntPtr PORTAL_Discogs_SearchResultItem_getImageUrl(IntPtr instance);
-		#else
-		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-		protected static extern IntPtr PORTAL_Discogs_SearchResultItem_getTitle(IntPtr instance);
-		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-		protected static extern IntPtr PORTAL_Discogs_SearchResultItem_getImageUrl(IntPtr instance);
-		#endif
 
 		#endregion
 
@@ -159,17 +135,10 @@ namespace Portal.Discogs
 		#endregion
 
 		#region P/Invoke
-		#if UNICODE
 		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
 		protected static extern int PORTAL_Discogs_SearchResult_getItemCount(IntPtr instance);
 		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
 		protected static extern IntPtr PORTAL_Discogs_SearchResult_getItemAt(IntPtr instance, int nIndex);
-		#else
-		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-		protected static extern int PORTAL_Discogs_SearchResult_getItemCount(IntPtr instance);
-		[DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-		protected static extern IntPtr PORTAL_Discogs_SearchResult_getItemAt(IntPtr instance, int nIndex);
-		#endif
 		#endregion
 
 		#region Properties
@@ -199,17 +168,10 @@ namespace Portal.Discogs
 		public Discogs(IntPtr _Instance) : base(_Instance){}
 		#endregion
 		#region P/Invoke
-		#if UNICODE
 		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
 		private static extern IntPtr PORTAL_Discogs_createSearch(IntPtr instance);
 		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
 		private static extern IntPtr PORTAL_Discogs_executeSearch(IntPtr instance, IntPtr search);
-		#else
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		private static extern IntPtr PORTAL_Discogs_createSearch(IntPtr instance);
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		private static extern IntPtr PORTAL_Discogs_executeSearch(IntPtr instance, IntPtr search);
-		#endif
 		#endregion
 
 		#region Interface
@@ -235,17 +197,10 @@ namespace Portal.Discogs
 		#endregion
 
 		#region P/Invoke
-		#if UNICODE
 		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
 		protected static extern int PORTAL_Discogs_Search_setTitle(IntPtr instance,  [MarshalAs(UnmanagedType.LPWStr)] string sTitle);
 		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
 		protected static extern int PORTAL_Discogs_Search_setArtist(IntPtr instance,  [MarshalAs(UnmanagedType.LPWStr)] string sArtist);
-		#else
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		protected static extern int PORTAL_Discogs_Search_setTitle(IntPtr instance,  [MarshalAs(UnmanagedType.LPWStr)] string sTitle);
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		protected static extern int PORTAL_Discogs_Search_setArtist(IntPtr instance,  [MarshalAs(UnmanagedType.LPWStr)] string sArtist);
-		#endif
 
 		#endregion
 

@@ -8,13 +8,8 @@ namespace Portal.Ellavo
 	public class Ellavo : Portal
 	{
 		#region P/Invoke
-		#if UNICODE
 		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
 		protected static extern IntPtr PORTAL_AshFormPost_uploadItem(IntPtr instance, [MarshalAs(UnmanagedType.LPWStr)] string uri);
-		#else
-		[DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-		protected static extern IntPtr PORTAL_AshFormPost_uploadItem(IntPtr instance, [MarshalAs(UnmanagedType.LPWStr)] string uri);
-		#endif
 
 		#endregion
 

@@ -7,7 +7,6 @@ namespace Portal.Facebook
     public class Post : global::Portal.Post
     {
         #region P/Invoke
-        #if UNICODE
         [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
         protected static extern int PORTAL_Facebook_FacebookPost_IsFacebookPost(IntPtr instance);
 
@@ -31,31 +30,6 @@ namespace Portal.Facebook
 
         [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
         protected static extern IntPtr PORTAL_Facebook_FacebookPost_GetType(IntPtr instance);
-        #else
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern int PORTAL_Facebook_FacebookPost_IsFacebookPost(IntPtr instance);
-
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern IntPtr PORTAL_Facebook_FacebookPost_GetPictureURI(IntPtr instance);
-
-        [DllImport("portal.dll", CallingConvention = CallingConvention.StdCall)]
-        protected static extern IntPtr PORTAL_Facebook_FacebookPost_GetLinkURI(IntPtr instance);
-
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern IntPtr PORTAL_Facebook_FacebookPost_GetCaption(IntPtr instance);
-
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern IntPtr PORTAL_Facebook_FacebookPost_GetName(IntPtr instance);
-
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern IntPtr PORTAL_Facebook_FacebookPost_GetDescription(IntPtr instance);
-
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern IntPtr PORTAL_Facebook_FacebookPost_GetIconURI(IntPtr instance);
-
-        [DllImport("portal.dll", CallingConvention=CallingConvention.StdCall)]
-        protected static extern IntPtr PORTAL_Facebook_FacebookPost_GetType(IntPtr instance);
-        #endif
 
         #endregion
 
