@@ -123,10 +123,11 @@ namespace Portal
 
 		int PORTAL_Callback(IntPtr pData)
 		{
-			if (this.m_callback != null)
+			EventHandler<Types.PortalCallbackEventArgs> callback = this.m_callback;
+			if (callback != null)
 			{
 				Types.PortalCallbackEventArgs args = new Types.PortalCallbackEventArgs(new CallbackData(pData));
-				this.m_callback(this, args);
+				callback(this, args);
 				if (args.Result)
 					return 0;
 
