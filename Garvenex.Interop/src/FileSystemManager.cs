@@ -480,7 +480,7 @@ namespace Garvenex
 
         static public bool AddVolumeListener( IFileSystemVolumeListener listener )
         {
-            if (listener == null)
+            if ((listener == null) || m_aVolumeListenerMap.ContainsKey(listener))
             {
                 return false;
             }

@@ -139,7 +139,7 @@ namespace Garvenex
 
         public bool AddListener(IFileWatcherListener listener)
         {
-            if (listener == null)
+            if ((listener == null) || m_aWatcherListenerMap.ContainsKey(listener))
             {
                 return false;
             }

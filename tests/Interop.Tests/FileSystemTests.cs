@@ -211,6 +211,7 @@ namespace Interop.Tests
 
 				var listener = new Listener();
 				Assert.True(FileSystemManager.AddVolumeListener(listener));
+				Assert.False(FileSystemManager.AddVolumeListener(listener));
 				FileSystemManager.RemoveVolumeListener(listener);
 			}
 		}

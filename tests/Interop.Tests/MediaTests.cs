@@ -88,6 +88,7 @@ namespace Interop.Tests
 			int pid = Process.GetCurrentProcess().Id;
 			var listener = new Listener();
 			Assert.True(MediaSystem.AddDeviceListChangedListener(listener));
+			Assert.False(MediaSystem.AddDeviceListChangedListener(listener));
 			Assert.True(MediaSystem.IsAppRecordingSupported);
 			Assert.Null(MediaSystem.GetRecordableAppByProcessId(pid));
 

@@ -177,6 +177,7 @@ namespace Interop.Tests
 				using (var watcher = new FileWatcher(new Uri(folder), true))
 				{
 					Assert.True(watcher.AddListener(recorder));
+					Assert.False(watcher.AddListener(recorder));
 					File.WriteAllText(a, "1");
 					recorder.WaitFor("Created " + folder + "sub/a.txt");
 					File.AppendAllText(a, "2");

@@ -17,7 +17,7 @@ namespace Garvenex.Interfaces
 
 		DevicesAddedOrRemoved = 1 << 3,
 
-		Error = 22
+		Error = 1 << 4
 	}
 
 	public enum AudioProcessChangeType

@@ -117,7 +117,7 @@ namespace Garvenex.Media
 
         public static bool AddDeviceListChangedListener(IAudioSystemListener listener)
         {
-            if (listener == null)
+            if (listener == null || m_aAudioSystemListenerMap.ContainsKey(listener))
                 return false;
             
             ListChangedListenerDataHolder data = new ListChangedListenerDataHolder(listener);
